@@ -8,7 +8,7 @@ namespace PatiPusula;
 public static partial class Pp
 {
     /// <summary>Son <paramref name="n"/> ayın her biri için kabul / çıkış / kısırlaştırma sayısı (eski→yeni).</summary>
-    public static List<(DateTime ay, long muayene, long cikis, long kisir)> AylikSeri(Uygulama app, int n = 12)
+    public static List<(DateTime Ay, long Giris, long Cikis, long Kisir)> AylikSeri(Uygulama app, int n = 12)
     {
         // The first entry of SonAylar is the oldest month, so one lower bound on the date filters
         // all three queries.

@@ -71,7 +71,7 @@ public static partial class Pp
                 // null kalır, boş metin yazılmaz.
                 if (skt == "") k["skt"] = satir.Skt != "" ? satir.Skt : null;
             }
-            else Fefo(app, k.Tam("stok_kart_id"), 1m, gun);
+            else Fefo(app, k.Tam("stok_kart_id"), 1m, gun, true);
         }
         if (tur == "kuduz")
         {
@@ -103,7 +103,7 @@ public static partial class Pp
                 // ile ön-kancadaki Fefo kontrolüyle aynı miktar ve tarihe göre seçilir.
                 var fis = lot != ""
                     ? new List<Kayit> { new() { ["stok_kart_id"] = k.Tam("stok_kart_id"), ["lot_no"] = lot, ["skt"] = M(k["skt"]) != "" ? k["skt"] : null, ["miktar"] = 1m, ["birim_fiyat"] = OrtalamaMaliyet(app, k.Tam("stok_kart_id")) } }
-                    : FefoKalemleri(app, k.Tam("stok_kart_id"), 1m, tarih);
+                    : FefoKalemleri(app, k.Tam("stok_kart_id"), 1m, tarih, true);
                 var fisNo = StokFisiKaydet(app, "kullanim_cikis", "asi", k.Id, Ad(app, "hayvan", k["hayvan_id"]) + " · " + app.Goster("asi_uygulama", "asi_turu", k["asi_turu"]), tarih, fis, null);
                 var guncel = new Kayit { ["stok_fis_no"] = fisNo };
                 // FEFO birden çok kalem dönerse kayda yalnız ilk kalemin lotu ve SKT'si işlenir.
@@ -389,7 +389,7 @@ public static partial class Pp
     /// <summary>Başvuru puan kuralı (p_* ayarları): kendi evi/izinli kira 20, kısırlaştırma 15, veteriner 10,
     /// deneyim 15, günlük yalnız ≤ eşik saat 15, taşınma yok 10, müstakil konut ya da küçük hayvan 10,
     /// çocuk uyumu 5; en çok 100. ≥70 uygun, ≥50 görüşme, altı dikkat; izinsiz kira ayrıca işaretlenir. Saf.</summary>
-    public static Puan BasvuruPuani(Uygulama app, Kayit b, Kayit? hayvan)
+    public static Puan BasvuruPuani(Uygulama app, Kayit b, Kayit? hayvan = null)
     {
         var dokum = new List<(string Ad, int Puan, int Maks)>();
         int A(string l, int v) => (int)app.SektorAyarTam(l, v);

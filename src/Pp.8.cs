@@ -35,6 +35,46 @@ namespace PatiPusula
         /// </summary>
         public sealed record GunlukIs(string Tur, Kayit Hayvan, string KafesKod, string Baslik, string Ayrinti, string Durum, string Varlik, long KaynakId, long KalemId = 0);
 
+        /// <summary>Bir konaklama: kabul ile (varsa) onu kapatan çıkış; Cikis null ise konaklama açıktır.</summary>
+        public sealed record Konaklama(long HayvanId, string Tur, string Cinsiyet, string Giris, string Cikis, string GirisTuru, string CikisTuru, long KafesId, bool Tekrar);
+
+        /// <summary>Dönem istatistiği: tür × cinsiyet bazında mevcut/giriş/çıkış ve dönem sayaçları.</summary>
+        public sealed class DonemIstatistigi
+        {
+            public string Bas { get; set; }
+            public string Bit { get; set; }
+            public long TesisId { get; set; }
+            public Dictionary<(string Tur, string Cinsiyet), long> BasMevcut { get; } = new();
+            public Dictionary<(string Tur, string Cinsiyet), long> Giris { get; } = new();
+            public Dictionary<(string Tur, string Cinsiyet), long> Cikis { get; } = new();
+            public Dictionary<(string Tur, string Cinsiyet), long> SonMevcut { get; } = new();
+            public Dictionary<(string Tur, string Cinsiyet), long> Kisirlastirma { get; } = new();
+            public Dictionary<string, long> GirisTurleri { get; } = new(StringComparer.Ordinal);
+            public Dictionary<string, long> CikisTurleri { get; } = new(StringComparer.Ordinal);
+            public Dictionary<string, long> AsiDozlari { get; } = new(StringComparer.Ordinal);
+            public long TekrarGiris { get; set; }
+            public long Ilk30Olum { get; set; }
+            public long Olum { get; set; }
+            public long Otanazi { get; set; }
+            public long Sahiplendirme { get; set; }
+            public long IhbarSayisi { get; set; }
+            public long IhbarTamamlanan { get; set; }
+            public long Toplam<TK>(Dictionary<TK, long> d) => d.Values.Sum();
+            /// <summary>Dönem başı + giriş − çıkış = dönem sonu.</summary>
+            public bool Tutarli => Toplam(BasMevcut) + Toplam(Giris) - Toplam(Cikis) == Toplam(SonMevcut);
+            /// <summary>Dönem girişlerinden 30 gün içinde ölen ya da ötanazi yapılanların yüzdesi.</summary>
+            public decimal Ilk30OlumOrani => Oran(Ilk30Olum, Toplam(Giris), 1);
+        }
+
+        /// <summary>Maliyet özeti: kategori bazında stok gideri, hakediş, hayvan-gün ve hayvan-gün başına maliyet.</summary>
+        public sealed record MaliyetOzeti(Dictionary<string, decimal> Kategori, decimal StokToplam, decimal Hakedis, long HayvanGun, decimal Gunluk, decimal BagisDegeri);
+
+        /// <summary>Başvuru puanı: toplam, sınıf, ret önerisi ve kriter dökümü.</summary>
+        public sealed record Puan(int Toplam, string Sinif, bool RetOnerisi, List<(string Ad, int Puan, int Maks)> Dokum);
+
+        /// <summary>Bir lotun bakiyesi; lot ya da SKT yoksa boş metin.</summary>
+        public sealed record Lot(string LotNo, string Skt, decimal Kalan);
+
         public static readonly System.Globalization.CultureInfo Inv = System.Globalization.CultureInfo.InvariantCulture;
 
         /// <summary>Doğum tarihinden bu yana geçen tam yıl.</summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using ALMERO.Arayuz;
-using ALMERO.Veri;
+using CY.Arayuz;
+using CY.Veri;
 using System;
 using System.IO.Compression;
 using System.Linq;
@@ -24,6 +24,8 @@ public static partial class Pp
             .ToDictionary(h => h.Id);
         var kafesler = app.Db.Satirlar("SELECT `id`, `kod` FROM `kafes`")
             .ToDictionary(r => r.Id, r => r.Metin("kod"));
+        string KafesKodu(Kayit h) => kafesler.TryGetValue(h.Tam("mevcut_kafes_id"), out var kod) ? kod : "—";
+        string Gecti(string vade, bool yapildi) => yapildi ? "yapildi" : string.CompareOrdinal(vade, tarih) < 0 ? "geciken" : "yapilacak";
 
         // Devam eden tedaviler
         foreach (Kayit k in app.Db.Satirlar(

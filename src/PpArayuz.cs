@@ -319,7 +319,7 @@ public static class PpArayuz
         uyari.Add(Kutular(
             Ui.Istatistik("Puan", Pp.N(puan.Toplam) + " / 100", "yildiz", puan.Sinif == "uygun" ? "yesil" : puan.Sinif == "gorusme" ? "sari" : "kirmizi", app.Goster("sahiplenme_basvuru", "puan_sinifi", puan.Sinif)),
             Ui.Istatistik("Yaş", Pp.Yas(k["dogum_tarihi"]) is { } yas ? Pp.N(yas) : "—", "kullanici", "mavi", M(k["ilce"]))));
-        uyari.Add(Ui.Tablo(new TabloSutunu[] { "Kriter", new("Puan", true, "Auto", 0, false) }, puan.Dokum.Select(d => new object[] { d.Ad, Pp.N(d.Puan) + " / " + Pp.N(d.En) }).ToList(), bos: "Kayıt bulunamadı."));
+        uyari.Add(Ui.Tablo(new TabloSutunu[] { "Kriter", new("Puan", true, "Auto", 0, false) }, puan.Dokum.Select(d => new object[] { d.Ad, Pp.N(d.Puan) + " / " + Pp.N(d.Maks) }).ToList(), bos: "Kayıt bulunamadı."));
         var dugme = new List<UIElement?> { Ui.Buton("Değerlendirme formu", "ikincil", "yazdir", () => Gezgin.Yazdir("sahiplenme_basvuru", k.Id, "basvuru-degerlendirme")) };
         // The WhatsApp button needs both a phone number and unmasked-data permission, so masked
         // viewers never get the contact link.

@@ -569,7 +569,7 @@ public static class PpBelgeler
         }, 2);
         b.Bolum("Puan dökümü");
         b.Tablo(new[] { "Kriter", "Puan", "En fazla" },
-            puan.Dokum.Select(d => (IReadOnlyList<string>)new[] { d.K, Pp.N(d.P), Pp.N(d.Max) }).ToList(), new[] { 1, 2 },
+            puan.Dokum.Select(d => (IReadOnlyList<string>)new[] { d.Ad, Pp.N(d.Puan), Pp.N(d.Maks) }).ToList(), new[] { 1, 2 },
             new[] { "Toplam · " + app.Goster("sahiplenme_basvuru", "puan_sinifi", puan.Sinif), Pp.N(puan.Toplam), "100" });
         // The warnings box appears only when stored warnings exist.
         if (M(k["uyarilar"]).Length > 0)

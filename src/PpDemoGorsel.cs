@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using ALMERO.Veri;
+using CY.Veri;
 
 namespace PatiPusula;
 
