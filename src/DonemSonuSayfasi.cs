@@ -187,7 +187,7 @@ public static class DonemSonuSayfasi
             Ui.Kolonlar((Ui.Kart(Ui.Tablo(new[] { (TabloSutunu)"Tür", new TabloSutunu("Dişi"), new TabloSutunu("Erkek") },
                     kis), "Kısırlaştırma"), 1),
                 (Ui.Kart(Ui.Tablo(new[] { (TabloSutunu)"Aşı / uygulama", new TabloSutunu("Sayı") }, asi,
-                    bosMesaj: "Dönemde uygulama yok."), "Aşı ve parazit dozları"), 1))
+                    bos: "Dönemde uygulama yok."), "Aşı ve parazit dozları"), 1))
         );
     }
 
@@ -213,7 +213,7 @@ public static class DonemSonuSayfasi
         }
         return Ui.Tablo(sutunlar, satirlar,
             new object[] { "Toplam", Pp.N(s.Toplam(s.BasMevcut)), Pp.N(s.Toplam(s.Giris)), Pp.N(s.Toplam(s.Cikis)), Pp.N(s.Toplam(s.SonMevcut)) },
-            bosMesaj: "Dönemde kayıt yok.");
+            bos: "Dönemde kayıt yok.");
     }
 
     /// <summary>Excel/PDF çıktıları tabloyla aynı satırları kullanır.</summary>
@@ -320,7 +320,7 @@ public static class DonemSonuSayfasi
         if (klinik.Count == 0)
         {
             return Ui.Bos("Aktif protokollü klinik yok.", "saglik",
-                PpArayuz.YeniDugme(app, "klinik", "Klinik ekle", "ekle", _ => { }, "ana"));
+                PpArayuz.YeniDugme(app, "klinik", "Klinik ekle", "ekle", null, "ana"));
         }
         var klinikId = b.AlTam("klinik");
         // When no clinic is in the parameters and the page was opened from a clinic record, that
@@ -472,7 +472,7 @@ public static class DonemSonuSayfasi
             Ui.Kart(Ui.Tablo(new[] { new TabloSutunu("Cetvel", false), new TabloSutunu("Dönem", false),
                 new TabloSutunu("Operasyon"), new TabloSutunu("Genel toplam"),
                 new TabloSutunu("Durum", false), new TabloSutunu("", false) }, gecmis,
-                bosMesaj: "Cetvel yok."), "Cetveller")
+                bos: "Cetvel yok."), "Cetveller")
         );
     }
 }

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using CY.Arayuz;
 using CY.Belge;
 using CY.Veri;
-using Uygulama = CY.Veri.Uygulama;
 
 namespace PatiPusula;
 
@@ -83,7 +82,7 @@ public static class GunlukTedaviSayfasi
                 tumIsler.Any(i => i.Durum == "geciken") ? "kirmizi" : "gri"),
             Ui.Istatistik("Hayvan", Pp.N(tumIsler.Select(i => i.Hayvan.Id).Distinct().Count()),
                 "pati", "turuncu", Tr.TarihUzun(tarih)),
-        }, min: 200);
+        }, minGenislik: 200);
 
         var satirlar = isler.Select(i =>
         {
@@ -249,7 +248,7 @@ public static class GunlukTedaviSayfasi
             Ui.Yatay(8, hepsi, uygula),
             tablo),
             "Toplu aşı / parazit (kampanya günü)",
-            ust: "Aynı ürün ve lot; kuduz gözlemindeki hayvanlara da uygulanabilir, operasyon değildir.");
+            ipucu: "Aynı ürün ve lot; kuduz gözlemindeki hayvanlara da uygulanabilir, operasyon değildir.");
     }
 
     private static void Yazdir(Uygulama app, string tarih, List<Pp.GunlukIs> isler)

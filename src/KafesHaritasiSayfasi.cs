@@ -3,17 +3,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
-using ALMERO.Veri;
-using ALMERO.Arayuz;
-using Kosul = ALMERO.Veri.Kosul;
-using Tr = ALMERO.Veri.Tr;
-using Cevir = ALMERO.Veri.Cevir;
-using Hata = ALMERO.Veri.Hata;
-using DogrulamaHatasi = ALMERO.Veri.DogrulamaHatasi;
-using Saat = ALMERO.Veri.Saat;
-using Gezgin = ALMERO.Arayuz.Gezgin;
-using Ileti = ALMERO.Arayuz.Ileti;
-using Ui = ALMERO.Arayuz.Ui;
+using CY.Veri;
+using CY.Arayuz;
 using Panel = System.Windows.Controls.Panel;
 
 namespace PatiPusula;
@@ -380,8 +371,8 @@ public static class KafesHaritasiSayfasi
             // leave it empty.
             return new object[] { Ui.IkiSatir(Pp.HayvanAdi(h), app.Goster("hayvan", "durum", h["durum"])), tasi! };
         }).ToList();
-        ic.Add(Ui.Tablo(new TabloSutunu[] { "Hayvan", new TabloSutunu("", Hizala: false, Genislik: "Auto") }, hayvanSatir,
-            onAcHucre: i => Gezgin.Ac("hayvan", hayvanlar[i].Id), bos: "Kafes boş."));
+        ic.Add(Ui.Tablo(new TabloSutunu[] { "Hayvan", new TabloSutunu("", Sag: false, Uzunluk: "Auto") }, hayvanSatir,
+            tikla: i => Gezgin.Ac("hayvan", hayvanlar[i].Id), bos: "Kafes boş."));
 
         // bu kafesteki hayvanların bugün bekleyen ilaç/aşı işleri
         List<Pp.GunlukIs> isler = Pp.GunlukIsler(app, Tr.Bugun())
@@ -505,12 +496,12 @@ public static class KafesHaritasiSayfasi
         return Ui.Kart(Ui.Dikey(10,
             Ui.Form(new[] {
                 (vardiyaAlan as System.Windows.UIElement, AlanGenisligi.Yarim),
-                (mama, AlanGenisligi.Yarim), (kg, AlanGenisligi.Tum),
+                (mama, AlanGenisligi.Yarim), (kg, AlanGenisligi.Tam12),
             }),
             Ui.Izgara(new[] { beslendi, su, temiz, dez, ilac, sorun }),
             sorunTuru, not, fotoBtn,
             bugunku.Count > 0 ? Ui.Ipucu("Bugün girilen: " + string.Join(", ", bugunku.Select(x => app.Goster("gunluk_bakim", "vardiya", x["vardiya"])))) : null,
             kaydet),
-            "QR bakım ekranı · " + M(k["kod"]), anlatim: "Bakıcı telefonunda kafes kartındaki QR okutulunca açılan ekran");
+            "QR bakım ekranı · " + M(k["kod"]), ipucu: "Bakıcı telefonunda kafes kartındaki QR okutulunca açılan ekran");
     }
 }

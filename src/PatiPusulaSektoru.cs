@@ -4,7 +4,7 @@ namespace PatiPusula;
 
 /// <summary>Pati Pusulası sektör tanımı: belediye hayvan bakımevinin 22 tablosu (alanlar, seçenekler, varsayılanlar,
 /// numaralar, hesaplanan alanlar), kancaları, rolleri ve ayarları. Menüler, sayfalar, raporlar ve belgeler ayrı eklenir.</summary>
-public sealed class PatiPusulaSektoru : Sektor
+public sealed partial class PatiPusulaSektoru : Sektor
 {
     public PatiPusulaSektoru()
     {
@@ -13,6 +13,8 @@ public sealed class PatiPusulaSektoru : Sektor
         Kapilar();
         Yetkiler();
         Ayarlari();
+        Arayuzler();
+        Belgeler();
     }
 
     public override void Testler(Davranis d) => PpTestler.Kaydet(d);
@@ -600,5 +602,84 @@ public sealed class PatiPusulaSektoru : Sektor
 
         Ayar("firma_adi", "Bakımevi", "Kurum adı");
         Ayar("firma_telefon", "", "Kurum telefonu");
+    }
+
+    // ---- ekranlar ------------------------------------------------------------
+
+    /// <summary>Sayfalar, kayıt ekranlarının bölümleri, pano ve raporlar. Kaydedilenler object döner: sektörü kurmak WPF yüklemez.</summary>
+    void Arayuzler()
+    {
+        Sayfa("kafes-haritasi", "Kafes haritası", (app, b) => KafesHaritasiSayfasi.Ciz(app, b));
+        Sayfa("saha-kabul", "Saha kabulü", (app, b) => SahaKabulSayfasi.Ciz(app, b));
+        Sayfa("gunluk-tedavi", "Günlük tedavi ve aşı çizelgesi", (app, b) => GunlukTedaviSayfasi.Ciz(app, b));
+        Sayfa("sahiplendirme-masasi", "Sahiplendirme masası", (app, b) => SahiplendirmeMasasiSayfasi.Ciz(app, b));
+        Sayfa("donem-sonu", "Dönem sonu: istatistik ve hakediş", (app, b) => DonemSonuSayfasi.Ciz(app, b));
+        KayitSayfasi("hayvan", "saha-kabul", "Tekrar giriş kabulü");
+        KayitSayfasi("ihbar", "saha-kabul", "Saha kabulü");
+        KayitSayfasi("klinik", "donem-sonu", "Klinik hakedişi");
+
+        Detay("tesis", (k, app) => PpArayuz.TesisDetay(k, app));
+        Detay("kafes", (k, app) => PpArayuz.KafesDetay(k, app));
+        Detay("ihbar", (k, app) => PpArayuz.IhbarDetay(k, app));
+        Detay("hayvan", (k, app) => PpArayuz.HayvanDetay(k, app));
+        Detay("kabul", (k, app) => PpArayuz.KabulDetay(k, app));
+        Detay("muayene", (k, app) => PpArayuz.MuayeneDetay(k, app));
+        Detay("kuduz_gozlem", (k, app) => PpArayuz.GozlemDetay(k, app));
+        Detay("stok_kart", (k, app) => PpArayuz.StokKartDetay(k, app));
+        Detay("sahiplenme_basvuru", (k, app) => PpArayuz.BasvuruDetay(k, app));
+        Detay("sahiplendirme", (k, app) => PpArayuz.SozlesmeDetay(k, app));
+        Detay("klinik", (k, app) => PpArayuz.KlinikDetay(k, app));
+        Detay("hakedis", (k, app) => PpArayuz.HakedisDetay(k, app));
+
+        Pano("Mevcut ve doluluk", app => PpPano.MevcutDoluluk(app));
+        Pano("Bugün giriş ve çıkış", app => PpPano.BugunGirisCikis(app));
+        Pano("Karantina", app => PpPano.Karantina(app));
+        Pano("Kuduz gözlemleri", app => PpPano.KuduzGozlemleri(app));
+        Pano("Günlük tedavi", app => PpPano.TedaviIsleri(app));
+        Pano("Açık ihbarlar", app => PpPano.AcikIhbarlar(app));
+        Pano("Sahiplendirme başvuruları", app => PpPano.Basvurular(app));
+        Pano("Takip ve PETVET", app => PpPano.TakipPetvet(app));
+        Pano("Stok uyarıları", app => PpPano.StokUyarilari(app));
+        Pano("Bakıcı sorunları", app => PpPano.BakiciSorunlari(app));
+        Pano("Son 12 ay", app => PpPano.AylikGrafik(app));
+        Pano("Uzun kalanlar", app => PpPano.UzunKalanlar(app));
+        Pano("Klinik kotaları", app => PpPano.KlinikKota(app));
+
+        Rapor("envanter", "Bakımevi envanteri", (app, b) => PpRaporlar.Envanter(app, b));
+        Rapor("giris-cikis", "Aylık giriş-çıkış", (app, b) => PpRaporlar.GirisCikis(app, b));
+        Rapor("kisirlastirma-asi", "Kısırlaştırma ve aşılama performansı", (app, b) => PpRaporlar.KisirlastirmaAsi(app, b));
+        Rapor("olum-otanazi", "Ölüm ve ötanazi raporu", (app, b) => PpRaporlar.OlumOtanazi(app, b));
+        Rapor("kuduz-gozlem", "Kuduz şüpheli gözlem takibi", (app, b) => PpRaporlar.KuduzGozlem(app, b));
+        Rapor("hakedis-ozeti", "Anlaşmalı klinik hakediş özeti", (app, b) => PpRaporlar.HakedisOzeti(app, b));
+        Rapor("sahiplendirme-performans", "Sahiplendirme performansı", (app, b) => PpRaporlar.SahiplendirmePerformans(app, b));
+        Rapor("ihbar-yanit", "İhbar yanıt süreleri", (app, b) => PpRaporlar.IhbarYanit(app, b));
+        Rapor("stok-tuketim", "Stok tüketim raporu", (app, b) => PpRaporlar.StokTuketim(app, b));
+        Rapor("maliyet", "Hayvan başı maliyet", (app, b) => PpRaporlar.Maliyet(app, b));
+    }
+
+    // ---- belgeler ------------------------------------------------------------
+
+    void Belgeler()
+    {
+        Yazdir("kabul", "kabul-tutanagi", "Kabul tutanağı", PpBelgeler.KabulTutanagi);
+        Yazdir("kabul", "sahip-teslim-tutanagi", "Sahip teslim tutanağı", PpBelgeler.SahipTeslimTutanagi);
+        Yazdir("hayvan", "kimlik-karti", "Hayvan kimlik kartı", PpBelgeler.KimlikKarti);
+        Yazdir("hayvan", "asi-karti", "Aşı kartı", PpBelgeler.AsiKarti);
+        Yazdir("hayvan", "ilan-karti", "Sahiplendirme ilan kartı", PpBelgeler.IlanKarti);
+        Yazdir("kafes", "kafes-karti", "Kafes kartı", PpBelgeler.KafesKarti);
+        Yazdir("tesis", "kafes-kartlari", "Kafes kartları", PpBelgeler.KafesKartlari);
+        Yazdir("tesis", "bakim-cizelgesi", "Günlük bakım çizelgesi", PpBelgeler.BakimCizelgesi);
+        Yazdir("muayene", "muayene-formu", "Muayene ve tedavi formu", PpBelgeler.MuayeneFormu);
+        Yazdir("kisirlastirma", "operasyon-formu", "Kısırlaştırma operasyon formu", PpBelgeler.OperasyonFormu);
+        Yazdir("kuduz_gozlem", "gozlem-formu", "Kuduz gözlem formu", PpBelgeler.GozlemFormu);
+        Yazdir("kuduz_gozlem", "gozlem-sonuc-yazisi", "Kuduz gözlem sonuç yazısı", PpBelgeler.GozlemSonucYazisi);
+        Yazdir("sahiplenme_basvuru", "basvuru-degerlendirme", "Sahiplenme başvurusu değerlendirme formu", PpBelgeler.BasvuruDegerlendirme);
+        Yazdir("sahiplendirme", "sahiplendirme-sozlesmesi", "Sahiplendirme sözleşmesi", PpBelgeler.SahiplendirmeSozlesmesi);
+        Yazdir("takip_ziyaret", "takip-formu", "Sahiplendirme sonrası takip formu", PpBelgeler.TakipFormu);
+        Yazdir("cikis", "cikis-tutanagi", "Çıkış tutanağı", PpBelgeler.CikisTutanagi);
+        Yazdir("cikis", "hekim-karar-tutanagi", "Hekim karar tutanağı", PpBelgeler.HekimKararTutanagi);
+        Yazdir("hakedis", "hakedis-cetveli", "Hakediş cetveli", PpBelgeler.HakedisCetveli);
+        Yazdir("stok_hareket", "stok-fisi", "Stok fişi", PpBelgeler.StokFisi);
+        Yazdir("stok_hareket", "bagis-tutanagi", "Bağış tutanağı", PpBelgeler.BagisTutanagi);
     }
 }

@@ -105,7 +105,7 @@ public static class PpArayuz
         // accepted one, and it is hidden once that animal already has an active observation.
         if (M(k["konu"]) == "isirma_vakasi" && kabuller.Count > 0 && Pp.AktifGozlem(app, kabuller[^1].Tam("hayvan_id")) is null)
             dugme.Add(YeniDugme(app, "kuduz_gozlem", "Kuduz gözlemi aç", "uyari",
-                new { hayvan = kabuller[^1].Tam("hayvan_id"), ihbar = k.Id, adres = M(k["adres"]), bas = Tr.Bugun() }, "ana"));
+                new { hayvan_id = kabuller[^1].Tam("hayvan_id"), ihbar_id = k.Id, olay_adresi = M(k["adres"]), baslangic = Tr.Bugun() }, "ana"));
         uyari.Add(Dugmeler(dugme.ToArray()));
         return Ui.Bolum("Görev", Ui.Dikey(10, uyari.ToArray()));
     }
@@ -161,12 +161,12 @@ public static class PpArayuz
         // neutering button, and an animal under observation gets no second observation button.
         if (M(k["durum"]) != "cikis_yapti")
             uyari.Add(Dugmeler(
-                YeniDugme(app, "muayene", "Muayene", "saglik", new { hayvan = k.Id, tur = "kontrol" }),
-                YeniDugme(app, "asi_uygulama", "Aşı / parazit", "kalkan", new { hayvan = k.Id }),
-                YeniDugme(app, "kafes_transfer", "Kafes transferi", "ileri", new { hayvan = k.Id }),
-                k.Bool("kisir") ? null : YeniDugme(app, "kisirlastirma", "Kısırlaştırma", "makas", new { hayvan = k.Id, yontem = M(k["cinsiyet"]) == "erkek" ? "orsiektomi" : "ovariohisterektomi" }),
-                gozlem is null ? YeniDugme(app, "kuduz_gozlem", "Kuduz gözlemi", "uyari", new { hayvan = k.Id }) : null,
-                YeniDugme(app, "cikis", "Çıkış", "cikis", new { hayvan = k.Id })));
+                YeniDugme(app, "muayene", "Muayene", "saglik", new { hayvan_id = k.Id, muayene_turu = "kontrol" }),
+                YeniDugme(app, "asi_uygulama", "Aşı / parazit", "kalkan", new { hayvan_id = k.Id }),
+                YeniDugme(app, "kafes_transfer", "Kafes transferi", "ileri", new { hayvan_id = k.Id }),
+                k.Bool("kisir") ? null : YeniDugme(app, "kisirlastirma", "Kısırlaştırma", "makas", new { hayvan_id = k.Id, yontem = M(k["cinsiyet"]) == "erkek" ? "orsiektomi" : "ovariohisterektomi" }),
+                gozlem is null ? YeniDugme(app, "kuduz_gozlem", "Kuduz gözlemi", "uyari", new { hayvan_id = k.Id }) : null,
+                YeniDugme(app, "cikis", "Çıkış", "cikis", new { hayvan_id = k.Id })));
 
         var gecmis = Gecmis(app, k.Id);
         uyari.Add(Ui.UstBaslik("Geçmiş (" + Pp.N(gecmis.Count) + ")"));

@@ -170,7 +170,7 @@ public static class PpPano
         var kartlar = acik.Select(a =>
         {
             var n = say.TryGetValue(a, out var v) ? v : 0;
-            return Ui.Istatistik(app.Goster("sahiplenme_basvuru", "durum", a), Pp.N(n), "kalp", a == "onaylandi" ? "yesil" : a == "yeni" ? "sari" : "mavi", tikla: () => Gezgin.Sayfa("sahiplendirme-masasi", new ac<string>("basvurular")));
+            return Ui.Istatistik(app.Goster("sahiplenme_basvuru", "durum", a), Pp.N(n), "kalp", a == "onaylandi" ? "yesil" : a == "yeni" ? "sari" : "mavi", tikla: () => Gezgin.Sayfa("sahiplendirme-masasi", new { sekme = "basvurular" }));
         }).Cast<UIElement>().ToList();
         return Ui.Dikey(10,
             Ui.DengeliIzgara(kartlar, 4, 10, 120),
@@ -188,8 +188,8 @@ public static class PpPano
         var kartlar = new List<UIElement>
         {
             Ui.Izgara([
-                Ui.Istatistik("Geciken takip", Pp.N(gecikenler.Count), "takvim", gecikenler.Count > 0 ? "kirmizi" : "gri", $"Bugün: {Pp.N(bugun)}", () => Gezgin.Sayfa("sahiplendirme-masasi", new ac<string>("takip"))),
-                Ui.Istatistik("PETVET bekleyen", Pp.N(petvetBekleyen.Count), "veri", petvetBekleyen.Count > 0 ? "turuncu" : "gri", tikla: () => Gezgin.Sayfa("sahiplendirme-masasi", new ac<string>("takip")))
+                Ui.Istatistik("Geciken takip", Pp.N(gecikenler.Count), "takvim", gecikenler.Count > 0 ? "kirmizi" : "gri", $"Bugün: {Pp.N(bugun)}", () => Gezgin.Sayfa("sahiplendirme-masasi", new { sekme = "takip" })),
+                Ui.Istatistik("PETVET bekleyen", Pp.N(petvetBekleyen.Count), "veri", petvetBekleyen.Count > 0 ? "turuncu" : "gri", tikla: () => Gezgin.Sayfa("sahiplendirme-masasi", new { sekme = "takip" }))
             ], 2, 10, 0)
         };
         kartlar.AddRange(gecikenler.Take(4).Select(t => Satir($"{Pp.Ad(app, "sahiplendirme", t["sahiplendirme_id"])} · {Pp.N(t.Tam("sira"))}. takip", Tr.TarihBicim(t["plan_tarihi"]), "kirmizi", () => Gezgin.Ac("takip_ziyaret", t.Id))));

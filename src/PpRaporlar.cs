@@ -100,7 +100,7 @@ public static class PpRaporlar
             new[] { new TabloSutunu(sutun), new TabloSutunu("Sayı", Sag: true), new TabloSutunu("Pay", Sag: true) },
             satirlar.Select(x => (IEnumerable<object?>)new object?[] { x.Ad, N(x.Sayi), Pp.Yuzde(x.Sayi, toplam, 1) }).ToList(),
             satirlar.Count > 0 ? new object?[] { "Toplam", N(toplam), "%100" } : null,
-            bosMetin: bos);
+            bos: bos);
         return Ui.Kart(gorunum, baslik);
     }
 
@@ -185,7 +185,7 @@ public static class PpRaporlar
                     Pp.Secim(app, "hayvan", "tur", h["tur"]),
                     N(gunler[h.Id]) + " gün",
                     h.Bool("vitrinde") ? Ui.Rozet("Vitrinde", "yesil") : Ui.Rozet("Vitrinde değil", "sari")
-                }).ToList(), bosMetin: N(esik) + " günü aşan kalış yok."),
+                }).ToList(), bos: N(esik) + " günü aşan kalış yok."),
                 N(esik) + " günden uzun kalanlar (" + N(uzun.Count) + ")"),
             Ui.Kart(Ui.Tablo(new[]
                 {
@@ -236,7 +236,7 @@ public static class PpRaporlar
                 {
                     new TabloSutunu("Tür"), new TabloSutunu("Giriş", Sag: true), new TabloSutunu("Çıkış", Sag: true),
                     new TabloSutunu("Giriş · dişi", Sag: true), new TabloSutunu("Giriş · erkek", Sag: true)
-                }, satirlar, bosMetin: "Kayıt bulunamadı."),
+                }, satirlar, bos: "Kayıt bulunamadı."),
                 "Tür ve cinsiyet kırılımı"),
             Ui.Kart(Ui.Dikey(10,
                 Ui.UstBaslik("Giriş"),
@@ -552,7 +552,7 @@ public static class PpRaporlar
                 {
                     new TabloSutunu("Kanal"), new TabloSutunu("Başvuru", Sag: true), new TabloSutunu("Onay", Sag: true),
                     new TabloSutunu("Red", Sag: true)
-                }, satirlar, bosMetin: "Dönemde başvuru yok."),
+                }, satirlar, bos: "Dönemde başvuru yok."),
                 "Kanal bazında başvurular"),
             Ui.Kolonlar(
                 (Dagilim("Red nedenleri", "Neden", basvurular.Where(x => Pp.M(x["durum"]) == "reddedildi")
@@ -608,7 +608,7 @@ public static class PpRaporlar
                 {
                     new TabloSutunu("Aciliyet"), new TabloSutunu("Hedef", Sag: true), new TabloSutunu("Tamamlanan", Sag: true),
                     new TabloSutunu("Hedefe uyum", Sag: true)
-                }, hedefSatirlar, bosMetin: "Kayıt bulunamadı."),
+                }, hedefSatirlar, bos: "Kayıt bulunamadı."),
                 "Aciliyet hedefine uyum"),
             Ui.Kolonlar(
                 (Kirilim("Kaynağa göre", "Kaynak", i => Etiket(app, "ihbar", "kaynak", Pp.M(i["kaynak"]))), 1),
@@ -635,7 +635,7 @@ public static class PpRaporlar
                     new TabloSutunu(sutun), new TabloSutunu("İhbar", Sag: true),
                     new TabloSutunu("Ort. yanıt", Sag: true), new TabloSutunu("En uzun", Sag: true),
                     new TabloSutunu("Bulunamadı", Sag: true)
-                }, satirlar, bosMetin: "İhbar yok."), baslik);
+                }, satirlar, bos: "İhbar yok."), baslik);
         }
     }
 
@@ -691,15 +691,15 @@ public static class PpRaporlar
                 {
                     new TabloSutunu("Ürün"), new TabloSutunu("Kategori"),
                     new TabloSutunu("Tüketim", Sag: true), new TabloSutunu("Tutar", Sag: true)
-                }, satirlar, bosMetin: "Dönemde tüketim yok."),
+                }, satirlar, bos: "Dönemde tüketim yok."),
                 "Ürün bazında tüketim (kullanım + fire)"),
             Ui.Kolonlar(
                 (Ui.Kart(Ui.Tablo(new[] { new TabloSutunu("Ürün"), new TabloSutunu("Mevcut", Sag: true), new TabloSutunu("Kritik", Sag: true) },
                     kritik.Select(k => (IEnumerable<object?>)new object?[] { Ui.Baglanti(Pp.M(k["ad"]), () => Gezgin.Ac("stok_kart", k.Id)),
-                        Tr.SayiKisa(k["mevcut_stok"], 2), Tr.SayiKisa(k["kritik_stok"], 2) }).ToList(), bosMetin: "Kritik stok altında ürün yok."),
+                        Tr.SayiKisa(k["mevcut_stok"], 2), Tr.SayiKisa(k["kritik_stok"], 2) }).ToList(), bos: "Kritik stok altında ürün yok."),
                     "Kritik stok altındakiler"), 1),
                 (Ui.Kart(Ui.Tablo(new[] { new TabloSutunu("Ürün"), new TabloSutunu("Lot"), new TabloSutunu("SKT"), new TabloSutunu("Kalan", Sag: true) },
-                    sktler.Cast<IEnumerable<object?>>(), bosMetin: "Yakın SKT'li lot yok."),
+                    sktler.Cast<IEnumerable<object?>>(), bos: "Yakın SKT'li lot yok."),
                     Pp.N(Pp.AyarGun(app, "skt_uyari_gun", 60)) + " gün içinde SKT'si dolacak lotlar"), 1)));
     }
 
@@ -749,7 +749,7 @@ public static class PpRaporlar
                     new TabloSutunu("Hayvan-gün başı", Sag: true)
                 }, satirlar,
                 new object?[] { "Toplam", Tr.ParaBicim(m.StokToplam + m.Hakedis), Tr.ParaBicim(m.Gunluk) },
-                bosMetin: "Dönemde maliyet kaydı yok."),
+                bos: "Dönemde maliyet kaydı yok."),
                 "Kategori kırılımı"),
             Ui.Kart(Ui.CubukGrafik(trend, "para", 180, "ana"), "Son 6 ay hayvan başı günlük maliyet"),
             Ui.Ipucu("Formül: (kullanım çıkışı tutarı + klinik hakediş genel toplamı) / hayvan-gün. " +

@@ -3,7 +3,7 @@ using CY.Belge;
 using CY.Veri;
 using System.Windows;
 using System.Windows.Controls;
-using static Pp;
+using static PatiPusula.Pp;
 
 namespace PatiPusula;
 
@@ -85,7 +85,7 @@ public static class SahiplendirmeMasasiSayfasi
         // Only animals flagged "vitrinde" are exported, taken from the list already loaded for
         // this page.
         var dahaFazla = Ui.Buton("Vitrin sayfasını dışa aktar (HTML)", "ana", "dunya", () => VitrinSayfasi(app, liste.Where(h => h.Bool("vitrinde")).ToList()));
-        var basvuru_ekle = PpArayuz.YeniDugme(app, "sahiplenme_basvuru", "Başvuru al", "ekle", "yuz_yuze", "ikincil");
+        var basvuru_ekle = PpArayuz.YeniDugme(app, "sahiplenme_basvuru", "Başvuru al", "ekle", new { kanal = "yuz_yuze" }, "ikincil");
         var izgara = Ui.Tablo(new TabloSutunu[]
         {
             new TabloSutunu("Hayvan", false, "1.3*", 0, false),
@@ -222,7 +222,7 @@ public static class SahiplendirmeMasasiSayfasi
             Grid.SetColumn(kolon, sira++);
             kolonlar.Children.Add(kolon);
         }
-        ust.Add(Ui.Kart(Ui.YatayKaydirici(kolonlar), "Başvuru panosu (puana göre)", PpArayuz.YeniDugme(app, "sahiplenme_basvuru", "Yeni başvuru", "ekle", "yuz_yuze", "ikincil")));
+        ust.Add(Ui.Kart(Ui.YatayKaydirici(kolonlar), "Başvuru panosu (puana göre)", PpArayuz.YeniDugme(app, "sahiplenme_basvuru", "Yeni başvuru", "ekle", new { kanal = "yuz_yuze" }, "ikincil")));
 
         // KVKK saklama süresi dolanlar: anonimleştirme önerisi
         var bos = Pp.AnonimlestirilecekBasvurular(app);

@@ -6,4 +6,4 @@ namespace CY.Arayuz;
 public enum BadgeSinifi { Gri, Mavi, Yesil, Sari, Turuncu, Kirmizi, Mor }
 
 /// <summary>A print template registered on a table under its key.</summary>
-public sealed record YazdirItem(string Varlik, string Anahtar, string Baslik);
+public sealed record YazdirItem(string Varlik, string Anahtar, string Baslik, Action<CY.Belge.BelgeYazici, CY.Veri.Kayit, CY.Veri.Uygulama> Sablon);

@@ -8,7 +8,7 @@ namespace CY.Veri;
 public enum AlanTuru { Metin, UzunMetin, Tarih, TarihSaat, Ay, Tam, Ondalik, Bool, Secim, Baglanti, Kullanici, Dosya }
 
 /// <summary>A program's definition: its tables, hooks, roles, settings and behaviour tests.</summary>
-public abstract class Sektor
+public abstract partial class Sektor
 {
     public string Ad { get; protected set; } = "";
     public Dictionary<string, Varlik> Varliklar { get; } = new(StringComparer.Ordinal);

@@ -33,6 +33,55 @@ public static class Tr
 
     public static string AyAdi(int ay) => Kultur.DateTimeFormat.GetMonthName(ay);
 
+    /// <summary>"1 Mart 2026", with the weekday ("1 Mart 2026 Pazar") when gunAdi.</summary>
+    public static string TarihUzun(object? tarih, bool gunAdi = false)
+        => Cevir.Tarih(Cevir.Metin(tarih))?.ToString(gunAdi ? "d MMMM yyyy dddd" : "d MMMM yyyy", Kultur) ?? "";
+
+    /// <summary>Money: "3.360,00 ₺".</summary>
+    public static string ParaBicim(object? tutar) => Cevir.Ondalik(tutar).ToString("#,0.00", Kultur) + " ₺";
+
+    /// <summary>A Turkish phone number as "0532 123 45 67"; other input as it is.</summary>
+    public static string TelefonBicim(string? tel)
+    {
+        var r = new string((tel ?? "").Where(char.IsAsciiDigit).ToArray());
+        if (r.Length == 12 && r.StartsWith("90")) r = r[2..];
+        if (r.Length == 10) r = "0" + r;
+        return r.Length == 11 && r[0] == '0' ? $"{r[..4]} {r[4..7]} {r[7..9]} {r[9..]}" : (tel ?? "").Trim();
+    }
+
+    static readonly string[] Birler = ["", "bir", "iki", "üç", "dört", "beş", "altı", "yedi", "sekiz", "dokuz"];
+    static readonly string[] Onlar = ["", "on", "yirmi", "otuz", "kırk", "elli", "altmış", "yetmiş", "seksen", "doksan"];
+    static readonly string[] Binler = ["", "bin", "milyon", "milyar", "trilyon"];
+
+    /// <summary>An amount in Turkish words: "üçbinüçyüzaltmış Türk lirası elli kuruş".</summary>
+    public static string Yaziyla(decimal tutar)
+    {
+        tutar = Math.Round(Math.Abs(tutar), 2, MidpointRounding.AwayFromZero);
+        long lira = (long)Math.Floor(tutar); int kurus = (int)((tutar - lira) * 100);
+        var metin = (lira == 0 ? "sıfır" : Sayi(lira)) + " Türk lirası";
+        return kurus > 0 ? metin + " " + Sayi(kurus) + " kuruş" : metin;
+    }
+
+    static string Sayi(long n)
+    {
+        var parcalar = new List<string>();
+        for (int i = 0; n > 0; i++, n /= 1000)
+        {
+            int u = (int)(n % 1000);
+            if (u == 0) continue;
+            var y = u / 100 == 0 ? "" : (u / 100 == 1 ? "" : Birler[u / 100]) + "yüz";
+            var uc = y + Onlar[u / 10 % 10] + Birler[u % 10];
+            parcalar.Insert(0, (i == 1 && u == 1 ? "" : uc) + Binler[i]);
+        }
+        return string.Concat(parcalar);
+    }
+
+    /// <summary>HTML-escaped text.</summary>
+    public static string H(string? metin) => System.Net.WebUtility.HtmlEncode(metin ?? "");
+
+    /// <summary>Text cut to n characters with "…".</summary>
+    public static string Kisalt(string? metin, int n) { var s = metin ?? ""; return s.Length <= n ? s : s[..Math.Max(0, n - 1)] + "…"; }
+
     /// <summary>Turkish identity number check: 11 digits, no leading zero, both check digits.</summary>
     public static bool TcknGecerli(string? tckn)
     {

@@ -15,4 +15,19 @@ public static class Renk
         BadgeSinifi.Mor => "#7C3AED",
         _ => "#6B7280",
     };
+
+    /// <summary>The colour of a colour name the screens use ("mavi", "yesil", …, "ana" for the accent), as "#RRGGBB"; grey when unknown.</summary>
+    public static string Hex(string? ad) => ad switch
+    {
+        "mavi" => Hex(BadgeSinifi.Mavi),
+        "yesil" => Hex(BadgeSinifi.Yesil),
+        "sari" => Hex(BadgeSinifi.Sari),
+        "turuncu" => Hex(BadgeSinifi.Turuncu),
+        "kirmizi" => Hex(BadgeSinifi.Kirmizi),
+        "mor" => Hex(BadgeSinifi.Mor),
+        "turkuaz" => "#0D9488",
+        "pembe" => "#DB2777",
+        "ana" => "#0F766E",
+        _ => Hex(BadgeSinifi.Gri),
+    };
 }
