@@ -205,18 +205,29 @@ internal sealed class TabloBlok(string[] basliklar, List<IReadOnlyList<string>> 
     const float Pay = 3, Boyut = 9f;
     int N => basliklar.Length;
 
+    /// <summary>
+    /// Column widths: each column gets at least its longest word (so words don't break), and the rest of the
+    /// width goes to the columns by how much longer their text is; given relative widths win.
+    /// </summary>
     public float[] Enler(Cizim c, float w)
     {
-        var dogal = new float[N];
+        if (genislikler is { Length: > 0 } g && g.Length == N) return g.Select(a => w * a / g.Sum()).ToArray();
+        float[] en = new float[N], dogal = new float[N];
         for (int i = 0; i < N; i++)
         {
-            dogal[i] = Enli(c, basliklar[i], true);
-            foreach (var s in satirlar.Take(60)) if (i < s.Count) dogal[i] = Math.Max(dogal[i], Enli(c, s[i], false));
+            var hucreler = satirlar.Take(60).Select(s => i < s.Count ? s[i] : "").Prepend(basliklar[i]).ToList();
+            en[i] = hucreler.Max(h => EnUzunKelime(c, h, h == basliklar[i])) + 2 * Pay;
+            dogal[i] = Math.Max(en[i], hucreler.Max(h => Enli(c, h, h == basliklar[i])));
         }
-        var agirlik = genislikler is { Length: > 0 } g && g.Length == N ? g : dogal.Select(d => Math.Max(d, 30f)).ToArray();
-        var top = agirlik.Sum();
-        return agirlik.Select(a => w * a / top).ToArray();
+        var kalan = w - en.Sum();
+        if (kalan <= 0) return en.Select(e => w * e / en.Sum()).ToArray();
+        var fark = dogal.Zip(en, (d, e) => d - e).ToArray();
+        var toplamFark = fark.Sum();
+        return en.Select((e, i) => e + kalan * (toplamFark > 0 ? fark[i] / toplamFark : 1f / N)).ToArray();
     }
+
+    static float EnUzunKelime(Cizim c, string metin, bool kalin)
+        => BelgeBicim.Parcala(metin).SelectMany(p => p.Metin.Split(' ', '\n')).Select(k => c.En(k, c.Font(Boyut, kalin))).DefaultIfEmpty(0).Max();
 
     /// <summary>Natural width of a cell, its longest line capped so that long text wraps.</summary>
     static float Enli(Cizim c, string metin, bool kalin)
