@@ -51,6 +51,9 @@ public abstract partial class Sektor
 
     /// <summary>Registers the behaviour tests; the headless run (--test) calls it.</summary>
     public virtual void Testler(Davranis d) { }
+
+    /// <summary>Fills an empty database with sample data; the window offers it, it never runs unasked.</summary>
+    public Action<Uygulama>? OrnekVeri { get; protected set; }
 }
 
 /// <summary>One table: its fields in display order, its hooks and how a record is named.</summary>
