@@ -15,6 +15,7 @@ public sealed partial class PatiPusulaSektoru : Sektor
         Ayarlari();
         Arayuzler();
         Belgeler();
+        OrnekVeri = OrnekIlanlar;
     }
 
     public override void Testler(Davranis d) => PpTestler.Kaydet(d);
@@ -655,6 +656,47 @@ public sealed partial class PatiPusulaSektoru : Sektor
         Rapor("ihbar-yanit", "İhbar yanıt süreleri", (app, b) => PpRaporlar.IhbarYanit(app, b));
         Rapor("stok-tuketim", "Stok tüketim raporu", (app, b) => PpRaporlar.StokTuketim(app, b));
         Rapor("maliyet", "Hayvan başı maliyet", (app, b) => PpRaporlar.Maliyet(app, b));
+    }
+
+    // ---- örnek veri -----------------------------------------------------------
+
+    /// <summary>Boş veritabanına örnek ilanlar: bir tesis, üç kafes, beş hayvan; karantinası biten üçü
+    /// sahiplendirmeye hazır ve vitrinde, uygulamanın ürettiği fotoğrafla. Kayıtlar normal kayıt yolundan geçer.</summary>
+    static void OrnekIlanlar(Uygulama app)
+    {
+        long tesis = app.Kaydet("tesis", new Kayit { ["kod"] = "MRK", ["ad"] = "Merkez bakımevi", ["tur"] = "gecici_bakimevi", ["aktif"] = 1 });
+        long Kafes(string kod, string tur, string uygun) => app.Kaydet("kafes", new Kayit
+            { ["kod"] = kod, ["tesis_id"] = tesis, ["blok"] = "A", ["tur"] = tur, ["uygun_tur"] = uygun, ["kapasite"] = 4 });
+        var kafes = new Dictionary<string, long> { ["kopek"] = Kafes("A-01", "karantina", "kopek"), ["kedi"] = Kafes("A-02", "karantina", "kedi") };
+        Kafes("A-03", "genel_kopek", "kopek");
+        var hayvanlar = new (string Ad, string Tur, string Cinsiyet, int YasAy, decimal Kilo, bool Hazir, string Tanitim)[]
+        {
+            ("Pamuk", "kopek", "disi", 18, 14m, true, "Uysal, insanları ve diğer köpekleri seven, tasmayla yürümeye alışkın."),
+            ("Zeytin", "kedi", "erkek", 10, 4m, true, "Oyuncu ve meraklı; kucağa gelmeyi seviyor."),
+            ("Karabaş", "kopek", "erkek", 36, 22m, true, "Sakin, bahçeli bir ev arıyor."),
+            ("Tarçın", "kedi", "disi", 6, 2.5m, false, ""),
+            ("Boncuk", "kopek", "disi", 4, 6m, false, ""),
+        };
+        for (int i = 0; i < hayvanlar.Length; i++)
+        {
+            var x = hayvanlar[i];
+            long h = app.Kaydet("hayvan", new Kayit
+            {
+                ["ad"] = x.Ad, ["tur"] = x.Tur, ["cinsiyet"] = x.Cinsiyet, ["irk"] = "Melez", ["davranis"] = "uysal",
+                ["tahmini_dogum"] = Pp.GunOnce(x.YasAy * 30), ["agirlik_kg"] = x.Kilo, ["mikrocip_no"] = "900112233440" + (101 + i).ToString(Pp.Inv),
+            });
+            app.Kaydet("kabul", new Kayit
+            {
+                ["hayvan_id"] = h, ["tarih_saat"] = Pp.TS(Saat.Simdi.AddDays(x.Hazir ? -20 : -2)), ["giris_turu"] = "saha_toplama",
+                ["atanan_kafes_id"] = kafes[x.Tur], ["ilk_saglik_durumu"] = "saglikli", ["mahalle"] = "Merkez",
+            });
+            if (x.Hazir)
+                app.Kaydet("hayvan", new Kayit
+                {
+                    ["durum"] = "sahiplendirmeye_hazir", ["vitrinde"] = 1, ["vitrin_aciklama"] = x.Tanitim,
+                    ["foto"] = PpDemoGorsel.Kaydet(app, i + 1), ["cocukla_uyumlu"] = 1, ["insanla_uyumlu"] = 1, ["hayvanla_uyumlu"] = 1,
+                }, h);
+        }
     }
 
     // ---- belgeler ------------------------------------------------------------
