@@ -16,7 +16,7 @@ public static class Baslat
     {
         if (args.Length > 0 && args[0] == "--test")
             return Testler(sektor, string.Join(" ", args.Skip(1)).Trim());
-        return Pencere(sektor, args);
+        return Pencere(sektor);
     }
 
     static int Testler(Sektor sektor, string suzgec)
@@ -41,11 +41,10 @@ public static class Baslat
         return kalan;
     }
 
-    /// <summary>The window (Windows only); kept in its own method so the test path never loads WPF.</summary>
+    /// <summary>
+    /// The window (Windows only): Acilis and everything it opens are reached from here alone, so the test path
+    /// never loads a WPF type.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    static int Pencere(Sektor sektor, string[] args)
-    {
-        Console.Error.WriteLine(sektor.Ad + ": the window is not part of this build yet; run with --test for the behaviour tests.");
-        return 2;
-    }
+    static int Pencere(Sektor sektor) => Acilis.Calistir(sektor);
 }
