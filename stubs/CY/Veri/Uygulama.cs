@@ -78,11 +78,21 @@ public class Uygulama : IDisposable
         return v.Alanlar.Var(alan) ? v.Alanlar[alan].Etiket(kod) ?? kod : kod;
     }
 
-    /// <summary>The name of a record: its display fields joined; "#id" when they are empty or the record is gone.</summary>
+    /// <summary>
+    /// The name of a record: its display fields joined (options by their label, dates as "dd.MM.yyyy"); "#id" when
+    /// they are empty or the record is gone.
+    /// </summary>
     public string GorunumAdi(string varlik, long id)
     {
+        var v = Varlik(varlik);
         var k = Bul(varlik, id);
-        var ad = k == null ? "" : string.Join(" ", Varlik(varlik).Gorunum.Select(a => Cevir.Metin(k[a]).Trim()).Where(x => x.Length > 0));
+        string Deger(string a) => v.Alanlar.Var(a) ? v.Alanlar[a].Tur switch
+        {
+            AlanTuru.Secim => Goster(varlik, a, k![a]),
+            AlanTuru.Tarih or AlanTuru.TarihSaat => Tr.TarihBicim(k![a]),
+            _ => Cevir.Metin(k![a]),
+        } : Cevir.Metin(k![a]);
+        var ad = k == null ? "" : string.Join(" ", v.Gorunum.Select(a => Deger(a).Trim()).Where(x => x.Length > 0));
         return ad.Length > 0 ? ad : "#" + id.ToString(Inv);
     }
 
