@@ -31,7 +31,6 @@ public class Uygulama : IDisposable
 
     /// <summary>Raised by Bildir; the window shows these notices.</summary>
     public event Action<string, string>? Bildirildi;
-    public List<(string Tur, string Mesaj)> Bildirimler { get; } = new();
 
     public Varlik Varlik(string ad) => Sektor.Varliklar.TryGetValue(ad, out var v) ? v : throw new Hata("Tanımsız tablo: " + ad);
 
@@ -278,11 +277,7 @@ public class Uygulama : IDisposable
             Tr.Simdi(), Kimlik.KullaniciId, islem, varlik, kayitId, aciklama);
 
     /// <summary>A notice for the user ("bilgi", "basari", "uyari", "hata").</summary>
-    public void Bildir(string tur, string mesaj)
-    {
-        Bildirimler.Add((tur, mesaj));
-        Bildirildi?.Invoke(tur, mesaj);
-    }
+    public void Bildir(string tur, string mesaj) => Bildirildi?.Invoke(tur, mesaj);
 
     /// <summary>A behaviour-test assertion: fails the running test (not a Hata, so it never passes as a refusal).</summary>
     public void Dogrula(bool kosul, string mesaj)
@@ -374,7 +369,6 @@ public class Kimlik
         => Kullanici = _app.Db.Satir("SELECT * FROM `sistem_kullanici` WHERE `id` = ? AND `aktif` = 1", kullaniciId)
                        ?? throw new Hata("Kullanıcı bulunamadı ya da pasif.");
     public void OturumAc(Kayit kullanici) => OturumAc(kullanici.Id);
-    public void OturumKapat() => Kullanici = null;
 
     /// <summary>Signs in by e-mail and password; false when they don't match an active user.</summary>
     public bool GirisYap(string eposta, string sifre)
