@@ -74,7 +74,7 @@ public sealed partial class PatiPusulaSektoru : Sektor
         bakim.Tarih("tarih", "Tarih");
         bakim.Secim("vardiya", "Vardiya", ("sabah", "Sabah", Sari), ("ogle", "Öğle", Turuncu), ("aksam", "Akşam", Mor), ("gece", "Gece", Mavi));
         bakim.Bag("kafes_id", "Kafes", "kafes");
-        bakim.Kullanici("personel", "Personel");
+        bakim.Kullanici("personel", "Personel").Varsayilan(":kullanici");
         bakim.Bool("beslendi", "Beslendi");
         bakim.Bool("su_verildi", "Su verildi");
         bakim.Bool("temizlendi", "Temizlendi");
@@ -90,7 +90,7 @@ public sealed partial class PatiPusulaSektoru : Sektor
         bakim.Bool("veteriner_goruldu", "Veteriner gördü");
         bakim.UzunMetin("gozlem_notu", "Gözlem notu");
         bakim.Dosya("foto", "Fotoğraf");
-        bakim.TarihSaat("kayit_zamani", "Kayıt zamanı");
+        bakim.TarihSaat("kayit_zamani", "Kayıt zamanı").Varsayilan(":simdi");
     }
 
     void Hayvanlar()

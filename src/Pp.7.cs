@@ -90,6 +90,7 @@ public static partial class Pp
             // matches, the first lot with that number is taken.
             var secilen = lotlar.FirstOrDefault(x => skt.Length == 0 || x.Skt == skt) ?? lotlar.FirstOrDefault();
             if (secilen == null) throw new Hata(ad + ": " + lot + " lotu stokta yok.");
+            if (skt.Length == 0 && secilen.Skt.Length > 0) s["skt"] = secilen.Skt;
             // Dates are compared as ordinal yyyy-MM-dd strings, so a lexical comparison is also a
             // chronological one. Only kullanim_cikis refuses an expired lot; fire and other exits
             // may still take it.

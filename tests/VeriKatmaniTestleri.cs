@@ -4,7 +4,8 @@ using Xunit;
 
 namespace PatiPusula.Tests;
 
-/// <summary>The data layer's rules that the jobs rest on and that no behaviour case reaches on its own.</summary>
+/// <summary>The data layer's rules that the jobs rest on and that no behaviour case reaches on its own, and saves
+/// sent as the record forms send them.</summary>
 public sealed class VeriKatmaniTestleri : IDisposable
 {
     readonly string _klasor = Path.Combine(Path.GetTempPath(), "pp-veri-" + Guid.NewGuid().ToString("N"));
@@ -92,5 +93,53 @@ public sealed class VeriKatmaniTestleri : IDisposable
         Assert.Equal(1, _app.Say("tesis", new Kosul { ["kod"] = new[] { "D1", "D2" } }));
         Assert.Throws<Hata>(() => _app.Db.Islem(() => { Tesis("D3"); _app.Db.Islem(() => Tesis("D4")); throw new Hata("dış"); }));
         Assert.Equal(0, _app.Say("tesis", new Kosul { ["kod"] = new[] { "D3", "D4" } }));
+    }
+
+    /// <summary>Stock card "Amoksisilin" with lot AM-01 (expiry in 300 days) of 100.</summary>
+    long Amoksisilin()
+    {
+        long kart = _app.Kaydet("stok_kart", new Kayit { ["kod"] = "AMX", ["ad"] = "Amoksisilin", ["kategori"] = "ilac", ["birim"] = "adet" });
+        _app.Kaydet("stok_hareket", new Kayit { ["hareket_turu"] = "satin_alma_giris", ["tarih"] = Tr.Bugun() }, null,
+            [new() { ["stok_kart_id"] = kart, ["lot_no"] = "AM-01", ["skt"] = Pp.GunEkle(Tr.Bugun(), 300), ["miktar"] = 100m, ["birim_fiyat"] = 2m }]);
+        return kart;
+    }
+
+    [Fact]
+    public void Onayli_muayene_kaleminin_uygulanan_miktari_plana_karsi_denetlenir()
+    {
+        long kart = Amoksisilin();
+        long hayvan = _app.Kaydet("hayvan", new Kayit { ["ad"] = "Karabaş", ["tur"] = "kopek", ["cinsiyet"] = "erkek" });
+        var muayene = new Kayit { ["hayvan_id"] = hayvan, ["tarih_saat"] = Tr.Simdi(), ["muayene_turu"] = "tedavi", ["onay_durumu"] = "hekim_onayli" };
+        List<Kayit> Kalem(decimal uygulanan) =>
+            [new() { ["stok_kart_id"] = kart, ["doz"] = 1m, ["gunde_kez"] = 2, ["gun_sayisi"] = 5, ["baslangic"] = Tr.Bugun(), ["uygulanan_miktar"] = uygulanan }];
+        long m = _app.Kaydet("muayene", muayene, null, Kalem(10m));
+        Assert.Equal(10m, _app.Kalemler("muayene", m)[0].Ondalik("toplam_miktar"));
+        Assert.Equal(90m, Pp.Mevcut(_app, kart));
+        Assert.Throws<Hata>(() => _app.Kaydet("muayene", muayene, null, Kalem(11m)));
+    }
+
+    [Fact]
+    public void Skt_vermeyen_cikis_kalemi_lot_bakiyelerini_stokla_esit_tutar()
+    {
+        long kart = Amoksisilin();
+        void Cikis(string tur, string? lot, decimal miktar) => _app.Kaydet("stok_hareket", new Kayit { ["hareket_turu"] = tur, ["tarih"] = Tr.Bugun() }, null,
+            [new() { ["stok_kart_id"] = kart, ["lot_no"] = lot, ["miktar"] = miktar }]);
+        Cikis("kullanim_cikis", null, 2m);
+        Cikis("fire_imha", "AM-01", 5m);
+        Assert.Equal(93m, Pp.Mevcut(_app, kart));
+        Assert.Equal(93m, Pp.Lotlar(_app, kart).Sum(l => l.Kalan));
+        Assert.Throws<Hata>(() => Cikis("fire_imha", "AM-01", 94m));
+    }
+
+    [Fact]
+    public void Formdan_gelen_bakim_kaydi_zamani_ve_oturumdaki_personeli_alir()
+    {
+        long kullanici = _app.KullaniciOlustur("Yönetici", "y@test.local", "Deneme1234", Kimlik.YoneticiRolu);
+        _app.Kimlik.OturumAc(kullanici);
+        long kafes = _app.Kaydet("kafes", new Kayit { ["kod"] = "A-01", ["tesis_id"] = Tesis("B"), ["kapasite"] = 1 });
+        long id = _app.Kaydet("gunluk_bakim", new Kayit { ["tarih"] = Tr.Bugun(), ["vardiya"] = "sabah", ["kafes_id"] = kafes, ["sorun_var"] = 1, ["sorun_turu"] = "kavga" });
+        var bakim = _app.Bul("gunluk_bakim", id)!;
+        Assert.NotEmpty(bakim.Metin("kayit_zamani"));
+        Assert.Equal(kullanici, bakim.Tam("personel"));
     }
 }

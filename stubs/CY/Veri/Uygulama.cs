@@ -99,9 +99,9 @@ public class Uygulama : IDisposable
 
     /// <summary>
     /// Inserts (id null or ≤ 0) or updates a record. An update merges the given fields onto the stored
-    /// record. Defaults apply on insert; access control unless secenek.Denetim is false; then the
-    /// before-save hook, auto-numbers and computed fields, the row, the lines (when given), the header
-    /// totals and the after-save hook, all in one transaction.
+    /// record. Defaults apply on insert; access control unless secenek.Denetim is false; then the given
+    /// lines' defaults and computed fields, the before-save hook, auto-numbers and computed fields, the
+    /// row, the lines (when given), the header totals and the after-save hook, all in one transaction.
     /// </summary>
     public long Kaydet(string varlik, Kayit veri, long? id = null, List<Kayit>? kalemler = null, KaydetSecenek? secenek = null)
     {
@@ -134,6 +134,8 @@ public class Uygulama : IDisposable
             if (!Kimlik.Izin(v.Ad, "yaz")) throw new Hata($"{v.Baslik} kaydetme yetkiniz yok.");
             if (eski != null && !Motor.ErisimVar(v.Ad, eski.Id)) throw new Hata($"Bu {v.Baslik.ToLower(Tr.Kultur)} kaydına erişiminiz yok.");
         }
+        if (v.KalemVarligi != null && kalemler != null)
+            foreach (var satir in kalemler) KalemAlanlari(Varlik(v.KalemVarligi), satir);
         if (v.Kapi.Once != null) k = v.Kapi.Once(k, eski, this, kalemler);
         foreach (var a in v.Alanlar)
         {
@@ -177,11 +179,7 @@ public class Uygulama : IDisposable
         {
             var s = satir.Kopya();
             s[fk] = id;
-            foreach (var a in kv.Alanlar)
-            {
-                if (a.VarsayilanDeger != null && Cevir.Metin(s[a.Ad]).Length == 0) s[a.Ad] = Ozel(a.VarsayilanDeger);
-                if (a.Hesap != null) s[a.Ad] = a.Hesap(s);
-            }
+            KalemAlanlari(kv, s);
             var kolonlar = s.Alanlar.Where(kv.Alanlar.Var).ToList();
             if (s.Id > 0 && mevcut.Contains(s.Id))
             {
@@ -199,6 +197,16 @@ public class Uygulama : IDisposable
         }
         foreach (var eskiId in mevcut.Where(x => !kalan.Contains(x)))
             Db.Sorgu($"DELETE FROM `{kv.Ad}` WHERE `id` = ?", eskiId);
+    }
+
+    /// <summary>Fills a line's empty fields with their defaults and computes its formulas.</summary>
+    void KalemAlanlari(Varlik kv, Kayit s)
+    {
+        foreach (var a in kv.Alanlar)
+        {
+            if (a.VarsayilanDeger != null && Cevir.Metin(s[a.Ad]).Length == 0) s[a.Ad] = Ozel(a.VarsayilanDeger);
+            if (a.Hesap != null) s[a.Ad] = a.Hesap(s);
+        }
     }
 
     /// <summary>"PREFIX-yyyy-00001": the next serial of this year's numbers.</summary>
