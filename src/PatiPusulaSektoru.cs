@@ -617,6 +617,8 @@ public sealed partial class PatiPusulaSektoru : Sektor
         Sayfa("donem-sonu", "Dönem sonu: istatistik ve hakediş", (app, b) => DonemSonuSayfasi.Ciz(app, b));
         KayitSayfasi("hayvan", "saha-kabul", "Tekrar giriş kabulü");
         KayitSayfasi("ihbar", "saha-kabul", "Saha kabulü");
+        KayitSayfasi("hayvan", "kafes-haritasi", "Kafes haritası");
+        KayitSayfasi("sahiplenme_basvuru", "sahiplendirme-masasi", "Sahiplendirme masası");
         KayitSayfasi("klinik", "donem-sonu", "Klinik hakedişi");
 
         Detay("tesis", (k, app) => PpArayuz.TesisDetay(k, app));

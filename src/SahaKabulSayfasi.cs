@@ -192,9 +192,8 @@ public static class SahaKabulSayfasi
                 : kafesSecim;
         }
 
-        // al() is read only when the segment is built, so the highlighted option reflects the
-        // state at build time. Clicking writes into Durum and, for cage-relevant fields, refreshes
-        // the cage list.
+        // al() is read when the segment is built; a click moves the highlight to the clicked
+        // option, writes into Durum and, for cage-relevant fields, refreshes the cage list.
         UIElement Segment(Dictionary<string, string> secenekler, Func<string> al, Action<string> yaz,
             bool kafesEtkiler = false)
             => Ui.Segment(secenekler.Select(kv => (kv.Value, kv.Key == al(), new Action(() => { yaz(kv.Key); if (kafesEtkiler) KafesGoster(); }))));

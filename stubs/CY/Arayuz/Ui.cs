@@ -365,16 +365,26 @@ public static partial class Ui
         return b;
     }
 
-    /// <summary>A segmented switch: one button per option, the chosen one filled.</summary>
+    /// <summary>A segmented switch: one button per option, the chosen one filled; a click fills the clicked one.</summary>
     public static Border Segment(IEnumerable<(string Etiket, bool Secili, Action Tikla)> secenekler)
     {
         var p = new StackPanel { Orientation = Orientation.Horizontal };
+        static void Boya(Button b, bool secili)
+        {
+            if (secili) { Dolu(b, Tema.AccentBrush); return; }
+            b.Background = Brushes.Transparent;
+            b.ClearValue(Control.BorderBrushProperty);
+            b.ClearValue(Control.ForegroundProperty);
+        }
         foreach (var (etiket, secili, tikla) in secenekler)
         {
             var b = new Button { Content = etiket, Padding = new Thickness(12, 5, 12, 5), Cursor = Cursors.Hand, BorderThickness = new Thickness(0), Margin = new Thickness(1) };
-            if (secili) Dolu(b, Tema.AccentBrush);
-            else b.Background = Brushes.Transparent;
-            b.Click += (_, _) => tikla();
+            Boya(b, secili);
+            b.Click += (_, _) =>
+            {
+                foreach (var d in p.Children.OfType<Button>()) Boya(d, d == b);
+                tikla();
+            };
             p.Children.Add(b);
         }
         var k = new Border { Child = p, Padding = new Thickness(2), CornerRadius = new CornerRadius(8), BorderThickness = new Thickness(1), HorizontalAlignment = HorizontalAlignment.Left };

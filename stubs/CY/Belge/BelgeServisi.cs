@@ -42,7 +42,7 @@ public static class DisaAktar
     public static string? Pdf(Uygulama app, BelgeYazici belge, string dosyaAdi)
     {
         var yol = Yol(app, dosyaAdi, ".pdf");
-        Cizici.Pdf(belge, yol);
+        Yaz(yol, () => Cizici.Pdf(belge, yol));
         Yazildi?.Invoke(yol);
         return yol;
     }
@@ -57,10 +57,20 @@ public static class DisaAktar
             for (int i = 0; i < basliklar.Length; i++) d[basliklar[i]] = i < s.Count ? s[i] : null;
             return d;
         }).ToList();
-        File.Delete(yol);
-        MiniExcel.SaveAs(yol, veri, sheetName: sayfaAdi.Length > 31 ? sayfaAdi[..31] : sayfaAdi);
+        Yaz(yol, () =>
+        {
+            File.Delete(yol);
+            MiniExcel.SaveAs(yol, veri, sheetName: sayfaAdi.Length > 31 ? sayfaAdi[..31] : sayfaAdi);
+        });
         Yazildi?.Invoke(yol);
         return yol;
+    }
+
+    /// <summary>Writes the file; when another program holds it open (a workbook in Excel, a PDF in its viewer), a Hata names it.</summary>
+    static void Yaz(string yol, Action yaz)
+    {
+        try { yaz(); }
+        catch (IOException) { throw new Hata($"{Path.GetFileName(yol)} yazılamadı: dosya başka bir programda açık. Dosyayı kapatıp yeniden deneyin."); }
     }
 
     static string Yol(Uygulama app, string dosyaAdi, string uzanti)
