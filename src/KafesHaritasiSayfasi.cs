@@ -197,7 +197,7 @@ public static class KafesHaritasiSayfasi
         long kapasite = k.Tam("kapasite");
         string? tur = M(k["tur"]), durum = M(k["durum"]);
 
-        (string ic, string cerceve) = durum == "dezenfeksiyonda" || durum == "bakimda" ? ("WarnLightBrush", "WarnBrush")
+        (string ic, string cerceve) = durum == "dezenfeksiyonda" || durum == "bakimda" ? ("OrangeLightBrush", "OrangeBrush")
             : dolu == 0 ? ("CardAltBrush", "LineBrush")
             : dolu > kapasite ? ("DangerLightBrush", "DangerBrush")
             : Pp.KarantinaKafesleri.Contains(tur) ? ("PurpleLightBrush", "PurpleBrush")

@@ -75,7 +75,7 @@ public static partial class Pp
         if (durum == "onaylandi" && hayvan is not null && M(hayvan["durum"]) == "sahiplendirmeye_hazir")
             IcGuncelle(app, "hayvan", hayvan.Id, new() { ["durum"] = "rezerve" });
         // Onaylı başvuru kalmadıysa rezerve hayvan serbest bırakılır
-        if (eskiDurum == "onaylandi" && durum is "reddedildi" or "iptal" && hayvan is not null
+        if (eskiDurum == "onaylandi" && durum is "reddedildi" or "iptal" or "kara_liste" && hayvan is not null
             && M(hayvan["durum"]) == "rezerve"
             && app.Say(TpBasvuru, new() { ["hayvan_id"] = hayvan.Id, ["durum"] = "onaylandi", ["id !="] = k.Id }) == 0)
             IcGuncelle(app, "hayvan", hayvan.Id, new() { ["durum"] = "sahiplendirmeye_hazir" });

@@ -27,6 +27,8 @@ public static partial class Pp
             // turned into an adoption.
             if (eskiTur != tur && ((eskiTur is "olum" or "otanazi" or "sahiplendirme") || tur == "sahiplendirme"))
                 throw new Hata("Bu çıkışın türü değiştirilemez.");
+            if (eskiTur != tur && oluFamily && !Ic && !Hekim(app))
+                throw new Hata("Ölüm / ötanazi kaydını yalnız veteriner hekim girebilir.");
             if (eskiTur is "olum" or "otanazi" && !Ic && !Yonetici(app))
                 throw new Hata("Ölüm ve ötanazi kaydı yalnız yönetici tarafından, hekim onayıyla düzeltilebilir; eski değerler işlem kaydında saklanır.");
         }
@@ -245,10 +247,10 @@ public static partial class Pp
     }
 
     /// <summary>FEFO sonucu stok hareket kalemleri (birim fiyat = kart ortalama maliyeti).</summary>
-    public static List<Kayit> FefoKalemleri(Uygulama app, long kartId, decimal miktar, string tarih, bool kullanim)
+    public static List<Kayit> FefoKalemleri(Uygulama app, long kartId, decimal miktar, string tarih, bool kullanim, Dictionary<string, decimal> ayrilan = null)
     {
         decimal fiyat = OrtalamaMaliyet(app, kartId);
-        return Fefo(app, kartId, miktar, tarih, kullanim)
+        return Fefo(app, kartId, miktar, tarih, kullanim, 0, ayrilan)
             .Select(x => new Kayit { ["stok_kart_id"] = kartId, ["lot_no"] = x.LotNo.Length > 0 ? x.LotNo : null, ["skt"] = x.Skt.Length > 0 ? x.Skt : null, ["miktar"] = x.Miktar, ["birim_fiyat"] = fiyat })
             .ToList();
     }
@@ -258,12 +260,15 @@ public static partial class Pp
     public static string StokFisiOlustur(Uygulama app, string hareket, string kaynakTuru, long kaynakId, string kaynakNo, string tarih, IEnumerable<(long KartId, decimal Miktar)> kalemler, string aciklama)
     {
         var satirlar = new List<Kayit>();
+        // Lots taken by earlier lines of this slip, per card, so two lines for one card never draw the same stock.
+        var ayrilan = new Dictionary<long, Dictionary<string, decimal>>();
         foreach (var (kartId, miktar) in kalemler)
         {
+            if (!ayrilan.ContainsKey(kartId)) ayrilan[kartId] = new Dictionary<string, decimal>();
             if (hareket == "iade")
                 satirlar.AddRange(IadeKalemleri(app, kaynakTuru, kaynakId, kartId, miktar));
             else
-                satirlar.AddRange(FefoKalemleri(app, kartId, miktar, tarih, hareket == "kullanim_cikis"));
+                satirlar.AddRange(FefoKalemleri(app, kartId, miktar, tarih, hareket == "kullanim_cikis", ayrilan[kartId]));
         }
         return StokFisiKaydet(app, hareket, kaynakTuru, kaynakId, kaynakNo, tarih, satirlar, aciklama);
     }

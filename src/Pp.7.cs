@@ -41,9 +41,8 @@ public static partial class Pp
             }
         }
         var tur = M(k["hareket_turu"]);
-        // A change of movement type is checked only when no lines come with the save, i.e. on a
-        // header-only update.
-        if (eski != null && kalemler == null && tur != M(eski["hareket_turu"]))
+        // A change of movement type is refused on every update, with or without lines.
+        if (eski != null && tur != M(eski["hareket_turu"]))
             throw new Hata("Hareket türü değiştirilemez; fişi silip yeniden girin.");
         if (kalemler == null) return k;
 
@@ -127,14 +126,14 @@ public static partial class Pp
         var bolundu = false;
         var yeni = new List<CY.Veri.Kayit>();
         var lotKullanim = new Dictionary<long, Dictionary<string, decimal>>();
-        // Explicit lots are tallied before splitting so that FEFO leaves out quantities those
-        // lines already took. For a negative count difference the tally is not made here.
+        // Explicit lots of exits and negative count differences are tallied before splitting so that
+        // FEFO leaves out quantities those lines already took.
         foreach (var s in kalemler.Where(x => M(x["lot_no"]).Length > 0))
         {
             var kartId = s.Tam("stok_kart_id");
             if (!lotKullanim.ContainsKey(kartId)) lotKullanim[kartId] = new Dictionary<string, decimal>();
             var anahtar = M(s["lot_no"]) + "|" + M(s["skt"]);
-            if (CikisHareketleri.Contains(tur))
+            if (CikisHareketleri.Contains(tur) || tur == "sayim_farki" && s.Ondalik("miktar") < 0)
                 lotKullanim[kartId][anahtar] = (lotKullanim[kartId].TryGetValue(anahtar, out var onceki) ? onceki : 0) + Math.Abs(s.Ondalik("miktar"));
         }
 

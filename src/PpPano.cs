@@ -142,7 +142,7 @@ public static class PpPano
         // The average covers only reports completed since midnight today with a recorded response
         // time. COALESCE turns "none" into 0, and 0 is then shown as a dash.
         var ortYanit = app.Db.DegerOndalik("SELECT COALESCE(AVG(`yanit_suresi_dk`),0) FROM `ihbar` WHERE `tamamlanma` >= ? AND `yanit_suresi_dk` IS NOT NULL", Tr.Bugun() + " 00:00:00");
-        var baslik = Ui.ZenginYazi("Açık ", (Pp.N(acik.Count), true), " ihbar · bugün tamamlananlarda ortalama yanıt ", (ortYanit > 0 ? Tr.SayiKisa(Pp.Yuvarla(ortYanit, 0), 0) + " dk" : "—", true));
+        var baslik = Ui.ZenginYazi("Açık ", (Pp.N(app.Say("ihbar", liste)), true), " ihbar · bugün tamamlananlarda ortalama yanıt ", (ortYanit > 0 ? Tr.SayiKisa(Pp.Yuvarla(ortYanit, 0), 0) + " dk" : "—", true));
         if (acik.Count == 0) return Ui.Dikey(8, baslik, Ui.Bos("Açık ihbar yok.", "telefon"));
         return Ui.Dikey(8, baslik, Ui.Dikey(4, [.. acik.Take(6).Select(i =>
         {

@@ -352,9 +352,9 @@ public static class PpRaporlar
                         : Pp.M(c["olum_nedeni"])),
                     BelgeBicim.Kacis(Pp.M(c["hekim_karar_no"])),
                     BelgeBicim.Kacis(Pp.KullaniciAd(app, c["onaylayan_hekim"])),
-                    N(Pp.GunFark(app.Db.DegerMetin(
+                    app.Db.DegerMetin(
                         "SELECT MAX(`tarih_saat`) FROM `kabul` WHERE `hayvan_id` = ? AND `tarih_saat` <= ?",
-                        c.Tam("hayvan_id"), c["tarih_saat"]), c["tarih_saat"])),
+                        c.Tam("hayvan_id"), c["tarih_saat"]) is { } giris ? N(Pp.GunFark(giris, c["tarih_saat"])) : "—",
                     Pp.Secim(app, "cikis", "imha_sekli", c["imha_sekli"])
                 }).ToList(), Array.Empty<int>(), null);
             yazici.Not("Ölüm ve ötanazi kayıtları hekim kararlıdır, programda silinemez; düzeltmeler işlem kaydında " +

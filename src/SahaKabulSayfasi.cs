@@ -88,9 +88,11 @@ public static class SahaKabulSayfasi
             ihbar?.Id.ToString(Pp.Inv), bosSecenek: "İhbarsız (saha toplama)");
         // Changing the report rebuilds the whole page so the address and location are refilled
         // from it. The chip is carried over so the known animal is found again after the refresh.
+        // A report the page was opened from is dropped, so it no longer wins over the choice.
         ihbarSecim.Degisti += (_, _) =>
         {
             b.Parametreler["ihbar"] = ihbarSecim.SeciliDeger;
+            if (b.Varlik == "ihbar") { b.Parametreler.Remove("v"); b.Parametreler.Remove("id"); }
             // Without this the refresh would lose a known animal that was found by chip rather
             // than by "id".
             if (kayitli != null) b.Parametreler["cip"] = M(kayitli["mikrocip_no"]);
@@ -169,7 +171,9 @@ public static class SahaKabulSayfasi
         void Sorgula()
         {
             // "v" and "id" are removed so that an animal opened from a card no longer wins over
-            // the typed chip. Otherwise the old animal would reopen on refresh.
+            // the typed chip. Otherwise the old animal would reopen on refresh. A report the page
+            // was opened from is kept as the "ihbar" parameter.
+            if (b.Varlik == "ihbar") b.Parametreler["ihbar"] = b.Al("id");
             b.Parametreler.Remove("v"); b.Parametreler.Remove("id");
             b.Parametreler["cip"] = Pp.CipTemizle(cipKutu.Deger);
             b.Yenile();

@@ -132,6 +132,18 @@ public sealed class VeriKatmaniTestleri : IDisposable
     }
 
     [Fact]
+    public void Ayni_kartin_iki_kalemi_bir_lotu_iki_kez_dusmez_fisin_turu_kalemleriyle_de_degismez()
+    {
+        long kart = Amoksisilin();
+        Kayit Giris(string lot, int gun) => new() { ["stok_kart_id"] = kart, ["lot_no"] = lot, ["skt"] = Pp.GunEkle(Tr.Bugun(), gun), ["miktar"] = 5m, ["birim_fiyat"] = 2m };
+        _app.Kaydet("stok_hareket", new Kayit { ["hareket_turu"] = "satin_alma_giris", ["tarih"] = Tr.Bugun() }, null, [Giris("AM-02", 30)]);
+        Pp.StokFisiOlustur(_app, "kullanim_cikis", "elle", 0, "", Tr.Bugun(), [(kart, 3m), (kart, 3m)], "");
+        Assert.Equal([("AM-01", 99m)], Pp.Lotlar(_app, kart).Select(l => (l.LotNo, l.Kalan)));
+        long fis = _app.Kaydet("stok_hareket", new Kayit { ["hareket_turu"] = "satin_alma_giris", ["tarih"] = Tr.Bugun() }, null, [Giris("AM-01", 300)]);
+        Assert.Throws<Hata>(() => _app.Kaydet("stok_hareket", new Kayit { ["hareket_turu"] = "kullanim_cikis" }, fis, _app.Kalemler("stok_hareket", fis)));
+    }
+
+    [Fact]
     public void Formdan_gelen_bakim_kaydi_zamani_ve_oturumdaki_personeli_alir()
     {
         long kullanici = _app.KullaniciOlustur("Yönetici", "y@test.local", "Deneme1234", Kimlik.YoneticiRolu);

@@ -21,6 +21,8 @@ public static class Tema
     public const string PurpleLightBrush = "PurpleLightBrush";
     public const string OkBrush = "OkBrush";
     public const string OkLightBrush = "OkLightBrush";
+    public const string OrangeBrush = "OrangeBrush";
+    public const string OrangeLightBrush = "OrangeLightBrush";
 
     static readonly (string Anahtar, string Hex)[] Renkler =
     [
@@ -28,6 +30,7 @@ public static class Tema
         (LineBrush, "#E2E8F0"), (LineStrongBrush, "#CBD5E1"),
         (WarnBrush, "#D97706"), (WarnLightBrush, "#FEF3C7"), (DangerBrush, Renk.Hex("kirmizi")), (DangerLightBrush, "#FEE2E2"),
         (PurpleBrush, Renk.Hex("mor")), (PurpleLightBrush, "#EDE9FE"), (OkBrush, Renk.Hex("yesil")), (OkLightBrush, "#DCFCE7"),
+        (OrangeBrush, Renk.Hex("turuncu")), (OrangeLightBrush, "#FFEDD5"),
     ];
 
     /// <summary>The theme's brushes under their keys; the window merges this into its resources.</summary>
