@@ -86,10 +86,10 @@ public static partial class Pp
             // edited its old lines are left out of the balance being checked.
             var lotlar = Lotlar(app, kartId, eski?.Id ?? 0, false).Where(x => x.LotNo == lot).ToList();
             // The lot whose expiry matches is preferred. When the line gives no expiry, or none
-            // matches, the first lot with that number is taken.
+            // matches, the first lot with that number is taken and the line gets its expiry.
             var secilen = lotlar.FirstOrDefault(x => skt.Length == 0 || x.Skt == skt) ?? lotlar.FirstOrDefault();
             if (secilen == null) throw new Hata(ad + ": " + lot + " lotu stokta yok.");
-            if (skt.Length == 0 && secilen.Skt.Length > 0) s["skt"] = secilen.Skt;
+            if (secilen.Skt != skt) s["skt"] = secilen.Skt.Length > 0 ? secilen.Skt : null;
             // Dates are compared as ordinal yyyy-MM-dd strings, so a lexical comparison is also a
             // chronological one. Only kullanim_cikis refuses an expired lot; fire and other exits
             // may still take it.
@@ -147,9 +147,9 @@ public static partial class Pp
             var kartId = s.Tam("stok_kart_id");
             if (!lotKullanim.ContainsKey(kartId)) lotKullanim[kartId] = new Dictionary<string, decimal>();
             var parcalar = Fefo(app, kartId, Math.Abs(miktar), tarih, tur == "kullanim_cikis", k.Id, lotKullanim[kartId]);
-            // A single part with empty lot and expiry means the card has nothing to split into, so
-            // the line is kept as it is.
-            if (parcalar.Count == 1 && parcalar[0].Item1.Length == 0 && parcalar[0].Item2.Length == 0) { yeni.Add(s); continue; }
+            // A single part with empty lot and the line's own expiry means the card has nothing to
+            // split into, so the line is kept as it is.
+            if (parcalar.Count == 1 && parcalar[0].Item1.Length == 0 && parcalar[0].Item2 == M(s["skt"])) { yeni.Add(s); continue; }
 
             bolundu = true;
             var isaret = miktar < 0 ? -1m : 1m;

@@ -119,16 +119,23 @@ public sealed class VeriKatmaniTestleri : IDisposable
     }
 
     [Fact]
-    public void Skt_vermeyen_cikis_kalemi_lot_bakiyelerini_stokla_esit_tutar()
+    public void Skt_vermeyen_yanlis_veren_ya_da_lotsuz_cikis_kalemi_lot_bakiyelerini_stokla_esit_tutar()
     {
         long kart = Amoksisilin();
-        void Cikis(string tur, string? lot, decimal miktar) => _app.Kaydet("stok_hareket", new Kayit { ["hareket_turu"] = tur, ["tarih"] = Tr.Bugun() }, null,
-            [new() { ["stok_kart_id"] = kart, ["lot_no"] = lot, ["miktar"] = miktar }]);
+        void Cikis(string tur, string? lot, decimal miktar, string? skt = null, long? kartId = null) => _app.Kaydet("stok_hareket", new Kayit { ["hareket_turu"] = tur, ["tarih"] = Tr.Bugun() }, null,
+            [new() { ["stok_kart_id"] = kartId ?? kart, ["lot_no"] = lot, ["skt"] = skt, ["miktar"] = miktar }]);
         Cikis("kullanim_cikis", null, 2m);
         Cikis("fire_imha", "AM-01", 5m);
-        Assert.Equal(93m, Pp.Mevcut(_app, kart));
-        Assert.Equal(93m, Pp.Lotlar(_app, kart).Sum(l => l.Kalan));
-        Assert.Throws<Hata>(() => Cikis("fire_imha", "AM-01", 94m));
+        Cikis("fire_imha", "AM-01", 1m, Pp.GunEkle(Tr.Bugun(), 10));
+        Assert.Equal(92m, Pp.Mevcut(_app, kart));
+        Assert.Equal(92m, Pp.Lotlar(_app, kart).Sum(l => l.Kalan));
+        Assert.Throws<Hata>(() => Cikis("fire_imha", "AM-01", 93m));
+        // A supply bought with an expiry and no lot: the exit takes that expiry once and is saved.
+        long eldiven = _app.Kaydet("stok_kart", new Kayit { ["kod"] = "ELD", ["ad"] = "Eldiven", ["kategori"] = "tibbi_sarf", ["birim"] = "kutu" });
+        _app.Kaydet("stok_hareket", new Kayit { ["hareket_turu"] = "satin_alma_giris", ["tarih"] = Tr.Bugun() }, null,
+            [new() { ["stok_kart_id"] = eldiven, ["skt"] = Pp.GunEkle(Tr.Bugun(), 200), ["miktar"] = 10m, ["birim_fiyat"] = 3m }]);
+        Cikis("kullanim_cikis", null, 4m, null, eldiven);
+        Assert.Equal(6m, Pp.Lotlar(_app, eldiven).Single().Kalan);
     }
 
     [Fact]
