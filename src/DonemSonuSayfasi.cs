@@ -52,12 +52,12 @@ public static class DonemSonuSayfasi
     {
         // The default period is the whole previous calendar month. For example, on 2024-03-15 the
         // value here is 2024-02-01, and the end below becomes 2024-02-29.
-        var fark = new DateTime(Saat.Bugun.Year, Saat.Bugun.Month, 1).AddMonths(-1);
-        var bas = Alan.TarihCoz(M(b.Al("bas"))) ?? Pp.T(fark);
+        var gecenAy = new DateTime(Saat.Bugun.Year, Saat.Bugun.Month, 1).AddMonths(-1);
+        var bas = Alan.TarihCoz(M(b.Al("bas"))) ?? Pp.T(gecenAy);
         // Adding one month to the first of the month and stepping back one day gives the last day
         // of that month, including 28, 29, 30 or 31 as the month requires.
         var bit = Alan.TarihCoz(M(b.Al("bit")))
-            ?? Pp.T(fark.AddMonths(1).AddDays(-1));
+            ?? Pp.T(gecenAy.AddMonths(1).AddDays(-1));
         // Dates are compared as strings with an ordinal comparison, which orders them
         // chronologically only when both are in the same fixed-width year-first form. A reversed
         // range is swapped rather than rejected, so the report never runs with an end date before
@@ -201,15 +201,15 @@ public static class DonemSonuSayfasi
         {
             // A missing key counts as 0, so sparse dictionaries need no pre-filled entries.
             long Deger(Dictionary<(string Tur, string Cinsiyet), long> d) => d.TryGetValue((t, c), out var n) ? n : 0;
-            var d0 = Deger(s.BasMevcut);
-            var g = Deger(s.Giris);
-            var c2 = Deger(s.Cikis);
-            var d1 = Deger(s.SonMevcut);
+            var basMevcut = Deger(s.BasMevcut);
+            var giris = Deger(s.Giris);
+            var cikis = Deger(s.Cikis);
+            var sonMevcut = Deger(s.SonMevcut);
             // A species/sex pair is skipped only when all four of its figures are zero. The Toplam
             // row still sums the whole dictionaries.
-            if (new[] { d0, g, c2, d1 }.All(x => x == 0)) { continue; }
+            if (new[] { basMevcut, giris, cikis, sonMevcut }.All(x => x == 0)) { continue; }
             satirlar.Add(new object[] { Pp.TurAdlari[t] + " · " + Pp.CinsiyetAdlari[c].ToLowerInvariant(),
-                Pp.N(d0), Pp.N(g), Pp.N(c2), Pp.N(d1) });
+                Pp.N(basMevcut), Pp.N(giris), Pp.N(cikis), Pp.N(sonMevcut) });
         }
         return Ui.Tablo(sutunlar, satirlar,
             new object[] { "Toplam", Pp.N(s.Toplam(s.BasMevcut)), Pp.N(s.Toplam(s.Giris)), Pp.N(s.Toplam(s.Cikis)), Pp.N(s.Toplam(s.SonMevcut)) },
@@ -224,15 +224,15 @@ public static class DonemSonuSayfasi
         foreach (var c in Pp.CinsiyetSirasi)
         {
             long Deger(Dictionary<(string Tur, string Cinsiyet), long> d) => d.TryGetValue((t, c), out var n) ? n : 0;
-            var d0 = Deger(s.BasMevcut);
-            var g = Deger(s.Giris);
-            var c2 = Deger(s.Cikis);
-            var d1 = Deger(s.SonMevcut);
-            if (new[] { d0, g, c2, d1 }.All(x => x == 0)) { continue; }
+            var basMevcut = Deger(s.BasMevcut);
+            var giris = Deger(s.Giris);
+            var cikis = Deger(s.Cikis);
+            var sonMevcut = Deger(s.SonMevcut);
+            if (new[] { basMevcut, giris, cikis, sonMevcut }.All(x => x == 0)) { continue; }
             satirlar.Add(new[]
             {
                 Pp.TurAdlari[t] + " · " + Pp.CinsiyetAdlari[c].ToLowerInvariant(),
-                Pp.N(d0), Pp.N(g), Pp.N(c2), Pp.N(d1),
+                Pp.N(basMevcut), Pp.N(giris), Pp.N(cikis), Pp.N(sonMevcut),
             });
         }
         return satirlar;
@@ -325,7 +325,7 @@ public static class DonemSonuSayfasi
         var klinikId = b.AlTam("klinik");
         // When no clinic is in the parameters and the page was opened from a clinic record, that
         // record's id is used.
-        if (klinikId == 0 && b.Varlik == "klinik" && b.Id is long s) { klinikId = s; }
+        if (klinikId == 0 && b.Varlik == "klinik" && b.Id is long acikKlinik) { klinikId = acikKlinik; }
         // An id that is not among the listed clinics, including 0, falls back to the first clinic
         // by title. This cannot fail because the empty list returned earlier.
         if (klinik.All(k => k.Id != klinikId)) { klinikId = klinik[0].Id; }
@@ -374,7 +374,7 @@ public static class DonemSonuSayfasi
         var satirlar = o.Satirlar.Select((s, i) =>
         {
             var rozet = new WrapPanel();
-            if (s.Kota) { Rozet("Kota aşımı", "turuncu"); }
+            if (s.KotaAsimi) { Rozet("Kota aşımı", "turuncu"); }
             if (s.Mukerrer) { Rozet("Mükerrer", "kirmizi"); }
             // A death still shows its badge. The wording depends on whether the fee is included,
             // and an excluded row shows a dash instead of a fee.

@@ -78,10 +78,10 @@ public static partial class Pp
     public static void SahiplendirmeyeHazirDenetle(Uygulama app, Kayit k, long hayvanId)
     {
         if (!Hekim(app)) throw new Hata("Sahiplendirmeye hazır işaretini yalnız veteriner hekim verebilir.");
-        var salIstek = M(k["karantina_bitis"]);
+        var karantinaBitis = M(k["karantina_bitis"]);
         // Dates are compared as ordinal strings, which assumes a sortable yyyy-MM-dd form.
-        if (salIstek.Length > 0 && string.CompareOrdinal(salIstek, Tr.Bugun()) > 0)
-            throw new Hata($"Karantina {Tr.TarihBicim(salIstek)} tarihinde bitiyor; hayvan henüz sahiplendirmeye hazır işaretlenemez.");
+        if (karantinaBitis.Length > 0 && string.CompareOrdinal(karantinaBitis, Tr.Bugun()) > 0)
+            throw new Hata($"Karantina {Tr.TarihBicim(karantinaBitis)} tarihinde bitiyor; hayvan henüz sahiplendirmeye hazır işaretlenemez.");
         if (AktifGozlem(app, hayvanId) is not null)
             throw new Hata("Aktif kuduz gözlemi olan hayvan sahiplendirmeye hazır işaretlenemez.");
         // A new card (id 0) can have no draft exams, so the query is skipped.
@@ -210,7 +210,7 @@ public static partial class Pp
 
     public static void KabulSilOnce(Kayit k, Uygulama app)
     {
-        var baglanti = SonKabul(app, k.Tam("hayvan_id"));
+        var sonKabul = SonKabul(app, k.Tam("hayvan_id"));
         // Any exit at or after the intake, or any exam, vaccination or transfer strictly after it,
         // blocks deletion. Vaccinations are compared by date only.
         var dokunan = app.Db.DegerTam(
@@ -218,7 +218,7 @@ public static partial class Pp
             k.Tam("hayvan_id"), k["tarih_saat"], k.Tam("hayvan_id"), k["tarih_saat"], k.Tam("hayvan_id"), Gun(k["tarih_saat"]), k.Tam("hayvan_id"), k["tarih_saat"]);
         // Only the latest intake may be deleted; removing an older one would break the intake/exit
         // pairing.
-        if (baglanti?.Id != k.Id || dokunan > 0)
+        if (sonKabul?.Id != k.Id || dokunan > 0)
             throw new Hata("Kabulden sonra işlem görmüş kabul tutanağı silinemez; hatalıysa düzenleyin.");
         // Önceki kabul yoksa kartın giriş bilgileri temizlenir; varsa hayvan çıkış yapmış duruma döner.
         var oncekiKabul = app.Db.DegerTam("SELECT COUNT(*) FROM `kabul` WHERE `hayvan_id` = ? AND `id` <> ?", k.Tam("hayvan_id"), k.Id);
@@ -249,7 +249,7 @@ public static partial class Pp
         k["eskalasyon_zamani"] = DakikaEkle(k["tarih_saat"], HedefDakika(app, M(k["aciliyet"])));
         // A field-team user may save only complaints already assigned to them in the stored
         // record, so reassigning to oneself is not possible.
-        if (eski is not null && !Ic && SafRol(app) == "saha_ekibi" && CY.Veri.Cevir.Tam(eski["atanan_personel"]) != (app.Kimlik.KullaniciId ?? 0))
+        if (eski is not null && !Ic && SafRol(app) == "saha_ekibi" && Cevir.Tam(eski["atanan_personel"]) != (app.Kimlik.KullaniciId ?? 0))
             throw new Hata("Saha ekibi yalnız kendisine atanan ihbarı güncelleyebilir.");
         return k;
     }
@@ -268,13 +268,13 @@ public static partial class Pp
     {
         var kabuller = app.Db.Satirlar(
             "SELECT k.`hayvan_id`, k.`tarih_saat`, k.`giris_turu`, k.`atanan_kafes_id`, k.`tekrar_giris`, h.`tur`, h.`cinsiyet` FROM `kabul` k JOIN `hayvan` h ON h.`id` = k.`hayvan_id` ORDER BY k.`hayvan_id`, k.`tarih_saat`, k.`id`");
-        var cikislarBy = app.Db.Satirlar("SELECT `hayvan_id`, `tarih_saat`, `cikis_turu` FROM `cikis` ORDER BY `hayvan_id`, `tarih_saat`, `id`")
+        var hayvanCikislari = app.Db.Satirlar("SELECT `hayvan_id`, `tarih_saat`, `cikis_turu` FROM `cikis` ORDER BY `hayvan_id`, `tarih_saat`, `id`")
             .GroupBy(c => c.Tam("hayvan_id")).ToDictionary(g => g.Key, g => g.ToList());
         var sonuc = new List<Konaklama>();
         foreach (var hayvanKabul in kabuller.GroupBy(k => k.Tam("hayvan_id")))
         {
             var liste = hayvanKabul.ToList();
-            var cikislar = cikislarBy.TryGetValue(hayvanKabul.Key, out var c) ? c : new List<Kayit>();
+            var cikislar = hayvanCikislari.TryGetValue(hayvanKabul.Key, out var c) ? c : new List<Kayit>();
             var kullanildi = new HashSet<int>();
             for (var i = 0; i < liste.Count; i++)
             {
@@ -386,7 +386,7 @@ public static partial class Pp
         var altToplam = new Dictionary<string, decimal>(StringComparer.Ordinal);
         foreach (var s in app.Db.Satirlar(
             "SELECT s.`kategori`, SUM(k.`tutar`) AS t FROM `stok_hareket_kalem` k JOIN `stok_hareket` h ON h.`id` = k.`stok_hareket_id` JOIN `stok_kart` s ON s.`id` = k.`stok_kart_id` WHERE h.`hareket_turu` = 'kullanim_cikis' AND h.`tarih` BETWEEN ? AND ? GROUP BY s.`kategori`", bas, bit))
-            altToplam[s.Metin("kategori")] = Yuvarla(CY.Veri.Cevir.Ondalik(s["t"]), 2);
+            altToplam[s.Metin("kategori")] = Yuvarla(Cevir.Ondalik(s["t"]), 2);
         var stokGider = altToplam.Values.Sum();
         // Progress payments are stored per month as "yyyy-MM", so only the first seven characters
         // of each bound are compared.

@@ -17,15 +17,15 @@ public static partial class Pp
         // Rows are grouped on the first seven characters of the stored date text, so this relies
         // on dates being stored as "yyyy-MM..." text; keys must match the format used when reading
         // them back below.
-        var m = app.Db.Satirlar("SELECT substr(`tarih_saat`,1,7) AS a, COUNT(*) AS n FROM `kabul` WHERE `tarih_saat` >= ? GROUP BY a", bas).ToDictionary(r => r.Metin("a"), r => r.Tam("n"));
+        var g = app.Db.Satirlar("SELECT substr(`tarih_saat`,1,7) AS a, COUNT(*) AS n FROM `kabul` WHERE `tarih_saat` >= ? GROUP BY a", bas).ToDictionary(r => r.Metin("a"), r => r.Tam("n"));
         var c = app.Db.Satirlar("SELECT substr(`tarih_saat`,1,7) AS a, COUNT(*) AS n FROM `cikis` WHERE `tarih_saat` >= ? GROUP BY a", bas).ToDictionary(r => r.Metin("a"), r => r.Tam("n"));
         var k = app.Db.Satirlar("SELECT substr(`tarih`,1,7) AS a, COUNT(*) AS n FROM `kisirlastirma` WHERE `tarih` >= ? GROUP BY a", bas).ToDictionary(r => r.Metin("a"), r => r.Tam("n"));
         // A month with no rows in a table gets 0 rather than being dropped, so the series always
         // has exactly one entry per month in SonAylar order.
-        return aylar.Select(a => { var ad = a.ToString("yyyy-MM", Inv); return (a, m.TryGetValue(ad, out var x) ? x : 0L, c.TryGetValue(ad, out var y) ? y : 0L, k.TryGetValue(ad, out var z) ? z : 0L); }).ToList();
+        return aylar.Select(a => { var ad = a.ToString("yyyy-MM", Inv); return (a, g.TryGetValue(ad, out var x) ? x : 0L, c.TryGetValue(ad, out var y) ? y : 0L, k.TryGetValue(ad, out var z) ? z : 0L); }).ToList();
     }
 
-    // --------------------- 7.4 kafes & dezenfeksiyon ------------------------
+    // --------------------- kafes & dezenfeksiyon ------------------------
 
     /// <summary>Bir kafeste şu an kayıtlı hayvan sayısı (Çıkış yapanlar boşaltılmış sayılır).</summary>
     public static long Doluluk(Uygulama app, long kafesId, long haricHayvan = 0) =>
@@ -34,11 +34,11 @@ public static partial class Pp
     /// <summary>Tüm kafeslerin tek sorguyla doluluk haritası (kafesId → sayı) — liste ekranları her satır için ayrı sorgu yapmasın diye.</summary>
     public static Dictionary<long, long> Doluluklar(Uygulama app)
     {
-        var h = new Dictionary<long, long>();
+        var harita = new Dictionary<long, long>();
         // Animals without a cage are excluded; a cage missing from the map has no animals in it,
         // so callers must treat an absent key as 0.
-        foreach (var r in app.Db.Satirlar("SELECT `mevcut_kafes_id` AS k, COUNT(*) AS n FROM `hayvan` WHERE `durum` <> 'cikis_yapti' AND `mevcut_kafes_id` IS NOT NULL GROUP BY `mevcut_kafes_id`")) h[r.Tam("k")] = r.Tam("n");
-        return h;
+        foreach (var r in app.Db.Satirlar("SELECT `mevcut_kafes_id` AS k, COUNT(*) AS n FROM `hayvan` WHERE `durum` <> 'cikis_yapti' AND `mevcut_kafes_id` IS NOT NULL GROUP BY `mevcut_kafes_id`")) harita[r.Tam("k")] = r.Tam("n");
+        return harita;
     }
 
     /// <summary>Aktif tesis doluluğu (doluluk sayfası + ana ekran): toplam aktif kapasite, kafeslerdeki hayvan ve % oran.</summary>
@@ -223,7 +223,7 @@ public static partial class Pp
     public static long Tasi(Uygulama app, long hayvanId, long kafesId, string neden = "kapasite", bool asim = false, string? gerekce = null)
         => app.Kaydet("kafes_transfer", new Kayit { ["hayvan_id"] = hayvanId, ["yeni_kafes_id"] = kafesId, ["tarih_saat"] = Tr.Simdi(), ["neden"] = neden, ["asim_onayi"] = asim ? 1 : 0, ["gerekce"] = gerekce });
 
-    // ----------------------- 7.5 muayene & tedavi -------------------------
+    // ----------------------- muayene & tedavi -------------------------
 
     /// <summary>Muayenede hekim onayı modeli: HEKİM ONAYLI'ya yalnız hekim geçirir (onaylayan/onay_zamani otomatik); hekim onaylı kaydı yalnız hekim değiştirir; hekim onayı beklenen kaydın tedavi kalemlerinde ilaç uygulanamaz.</summary>
     public static Kayit MuayeneOnce(Kayit k, Kayit? eski, Uygulama app, List<Kayit>? kalemler)
@@ -261,11 +261,11 @@ public static partial class Pp
         {
             // Weight and condition are written only when positive, so a blank examination value
             // never clears what the animal record already holds.
-            var ga = new Kayit(); if (k.Ondalik("agirlik_kg") > 0) ga["agirlik_kg"] = k["agirlik_kg"]; if (k.Tam("vucut_kondisyon") > 0) ga["vucut_kondisyon"] = k["vucut_kondisyon"];
+            var guncel = new Kayit(); if (k.Ondalik("agirlik_kg") > 0) guncel["agirlik_kg"] = k["agirlik_kg"]; if (k.Tam("vucut_kondisyon") > 0) guncel["vucut_kondisyon"] = k["vucut_kondisyon"];
             // Only approved treatment or emergency examinations, and only from the sheltered or
             // ready-for-adoption states, move the animal into treatment.
-            if (M(k["onay_durumu"]) == "hekim_onayli" && M(k["muayene_turu"]) is "tedavi" or "acil" && M(hayvan["durum"]) is "barinakta" or "sahiplendirmeye_hazir") ga["durum"] = "tedavide";
-            if (ga.Count > 0) IcGuncelle(app, "hayvan", hayvan.Id, ga);
+            if (M(k["onay_durumu"]) == "hekim_onayli" && M(k["muayene_turu"]) is "tedavi" or "acil" && M(hayvan["durum"]) is "barinakta" or "sahiplendirmeye_hazir") guncel["durum"] = "tedavide";
+            if (guncel.Count > 0) IcGuncelle(app, "hayvan", hayvan.Id, guncel);
             // İzolasyon kararı: hayvan izolasyon kafesinde değilse uyarı verilir (engel değil).
             if (k.Bool("izolasyon_gerekli"))
             {

@@ -36,7 +36,7 @@ public static partial class Pp
     /// uyarısı + sonraki tarih.</summary>
     public static Kayit AsiOnce(Kayit k, Kayit? eski, Uygulama app)
     {
-        var hayvan = (Bul(app, "hayvan", k["hayvan_id"]) ?? throw new Hata("Hayvan bulunamadı."));
+        var hayvan = Bul(app, "hayvan", k["hayvan_id"]) ?? throw new Hata("Hayvan bulunamadı.");
         var tur = M(k["asi_turu"]);
         // Onaylı kaydı hekim olmayan kullanıcı değiştiremez; iç güncellemeler (Ic) bu kontrolü
         // atlar, böylece kancaların kendi yazdıkları engellenmez.
@@ -65,7 +65,7 @@ public static partial class Pp
                 var satir = Lotlar(app, k.Tam("stok_kart_id")).FirstOrDefault(x => x.LotNo == lot);
                 // Seçilen lotta en az bir birim kalmalıdır; lot listede hiç yoksa da aynı stok yok
                 // hatası verilir.
-                if (satir is null || satir.Kalan < 1) throw new Hata((Ad(app, "stok_kart", k["stok_kart_id"])) + ": " + lot + " lotunda stok yok.");
+                if (satir is null || satir.Kalan < 1) throw new Hata(Ad(app, "stok_kart", k["stok_kart_id"]) + ": " + lot + " lotunda stok yok.");
                 if (satir.Skt != "" && string.CompareOrdinal(satir.Skt, gun) < 0) throw new Hata(lot + " lotunun son kullanma tarihi geçmiş (" + Tr.TarihBicim(satir.Skt) + ").");
                 // Kullanıcı SKT girmediyse lotun SKT'si kayda taşınır; lotun da SKT'si yoksa alan
                 // null kalır, boş metin yazılmaz.
@@ -145,11 +145,11 @@ public static partial class Pp
             {
                 // Doz numarası her hayvan için ayrı hesaplanır; önceki kayıt yoksa 0+1=1 olur.
                 // Karma olmayan türlerde bu değer kullanılmaz ve doz 1 yazılır.
-                var sonki = app.Db.DegerTam("SELECT COALESCE(MAX(`doz_no`),0) FROM `asi_uygulama` WHERE `hayvan_id` = ? AND `asi_turu` = ?", h, asiTuru);
-                var karMi = asiTuru is "kopek_karma" or "kedi_karma";
+                var sonDoz = app.Db.DegerTam("SELECT COALESCE(MAX(`doz_no`),0) FROM `asi_uygulama` WHERE `hayvan_id` = ? AND `asi_turu` = ?", h, asiTuru);
+                var karmaMi = asiTuru is "kopek_karma" or "kedi_karma";
                 // Her kayıt Kaydet üzerinden gider, bu yüzden AsiOnce/AsiSonra kancaları her
                 // hayvan için ayrı çalışır. Hekim onayı kaydı açanın rolünden gelir.
-                var taslak = new Kayit { ["hayvan_id"] = h, ["tarih"] = tarih, ["asi_turu"] = asiTuru, ["doz_no"] = karMi ? sonki + 1 : 1, ["stok_kart_id"] = stokKartId > 0 ? stokKartId : null, ["lot_no"] = M(lot).Length > 0 ? lot : null, ["hekim_onay"] = Hekim(app) ? 1 : 0 };
+                var taslak = new Kayit { ["hayvan_id"] = h, ["tarih"] = tarih, ["asi_turu"] = asiTuru, ["doz_no"] = karmaMi ? sonDoz + 1 : 1, ["stok_kart_id"] = stokKartId > 0 ? stokKartId : null, ["lot_no"] = M(lot).Length > 0 ? lot : null, ["hekim_onay"] = Hekim(app) ? 1 : 0 };
                 app.Kaydet("asi_uygulama", taslak);
                 n++;
             }
@@ -392,7 +392,7 @@ public static partial class Pp
     public static Puan BasvuruPuani(Uygulama app, Kayit b, Kayit? hayvan = null)
     {
         var dokum = new List<(string Ad, int Puan, int Maks)>();
-        int A(string l, int v) => (int)app.SektorAyarTam(l, v);
+        int A(string anahtar, int varsayilan) => (int)app.SektorAyarTam(anahtar, varsayilan);
         void Ekle(string ad, bool kosul, int agirlik) => dokum.Add((ad, kosul ? agirlik : 0, agirlik));
         Ekle("Kendi evi ya da ev sahibi izinli", M(b["ev_durumu"]) is "kendi_evi" or "kirada_izin_var", A("p_ev", 20));
         Ekle("Kısırlaştırmayı kabul ediyor", b.Bool("kisirlastirma_kabul"), A("p_kisir", 15));
@@ -406,9 +406,9 @@ public static partial class Pp
         Ekle("Çocuk yok ya da hayvan çocukla uyumlu", !b.Bool("cocuk_var") || (hayvan?.Bool("cocukla_uyumlu") ?? false), A("p_cocuk", 5));
         // Ayarlarla ağırlıklar artırılsa da toplam 100'de kırpılır; döküm ise kırpılmamış kalem
         // puanlarını taşır.
-        var e = Math.Min(100, dokum.Sum(d => d.Puan));
-        var band = e >= 70 ? "uygun" : e >= 50 ? "gorusme" : "dikkat";
-        return new Puan(e, band, M(b["ev_durumu"]) == "kirada_izin_yok", dokum);
+        var toplam = Math.Min(100, dokum.Sum(d => d.Puan));
+        var band = toplam >= 70 ? "uygun" : toplam >= 50 ? "gorusme" : "dikkat";
+        return new Puan(toplam, band, M(b["ev_durumu"]) == "kirada_izin_yok", dokum);
     }
 
     /// <summary>Son 1 yıl (365 gün) aynı TCKN'li aktif sahiplenme adedi (haric = düzenlenen kayıt).</summary>

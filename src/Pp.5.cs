@@ -149,11 +149,11 @@ public static partial class Pp
         if (!Tr.TcknGecerli(M(k["sahiplenen_tckn"]))) throw new DogrulamaHatasi("sahiplenen_tckn", "Geçerli bir TCKN girin.");
         if (KaraListede(app, k["sahiplenen_tckn"])) throw new Hata("Sahiplenen kara listede; sözleşme düzenlenemez.");
         var esik = app.SektorAyarTam("coklu_sahiplenme_esik", 2);
-        var son = SonYilSahiplenme(app, k["sahiplenen_tckn"]);
+        var sayi = SonYilSahiplenme(app, k["sahiplenen_tckn"]);
         // At or above the yearly threshold (default 2), both the multi-adoption flag and an admin
         // user are needed.
-        if (son >= esik && (!k.Bool("coklu_onay") || !Yonetici(app)))
-            throw new Hata("Sahiplenenin son 12 ayda " + N(son) + " sahiplendirmesi var: yönetici onayı (çoklu sahiplenme onayı) gerekir.");
+        if (sayi >= esik && (!k.Bool("coklu_onay") || !Yonetici(app)))
+            throw new Hata("Sahiplenenin son 12 ayda " + N(sayi) + " sahiplendirmesi var: yönetici onayı (çoklu sahiplenme onayı) gerekir.");
     }
 
     public static Kayit SozlesmeOnce(Kayit k, Kayit? eski, Uygulama app)
@@ -175,13 +175,13 @@ public static partial class Pp
             // girilmişse doğumdan 6 ay sonra — hangisi daha geçse.
             if (!hayvan.Bool("kisir") && M(k["kisirlastirma_taahhut_tarihi"]) is "")
             {
-                var once = GunEkle(k["tarih"], 30);
+                var teslimdenSonra = GunEkle(k["tarih"], 30);
                 var dogum = M(hayvan["tahmini_dogum"]);
-                var tahmin = dogum is not "" ? Tr.TarihEkle(dogum, 6, "month") : once;
+                var tahmin = dogum is not "" ? Tr.TarihEkle(dogum, 6, "month") : teslimdenSonra;
                 // The later of the two dates wins. Example: delivery on the 1st gives the 31st; a
                 // birth estimate five months back gives about one month later, so that later date
                 // is used.
-                k["kisirlastirma_taahhut_tarihi"] = string.CompareOrdinal(tahmin, once) > 0 ? tahmin : once;
+                k["kisirlastirma_taahhut_tarihi"] = string.CompareOrdinal(tahmin, teslimdenSonra) > 0 ? tahmin : teslimdenSonra;
             }
             // A neutered animal never carries a neutering deadline, even if one was typed in.
             if (hayvan.Bool("kisir")) k["kisirlastirma_taahhut_tarihi"] = null;
@@ -331,11 +331,11 @@ public static partial class Pp
         if (sonuc == M(eski?["sonuc"])) return;
         if (sonuc == "iade_gerekli")
             app.Bildir("uyari", M(s["sozlesme_no"]) + ": iade gerekli. Hayvan geri alınınca kabul ekranında 'Sahiplendirme iadesi' girin ve sözleşmeyi 'İade edildi' yapın.");
-        var son2 = app.Listele("takip_ziyaret", new() { ["sahiplendirme_id"] = s.Id, ["sonuc !="] = "bekliyor" }, "sira DESC", 2);
+        var sonIki = app.Listele("takip_ziyaret", new() { ["sahiplendirme_id"] = s.Id, ["sonuc !="] = "bekliyor" }, "sira DESC", 2);
         // Two of the latest non-pending visits are read, so this flag is true only when both are
         // "ulasilamadi", the current visit included.
-        var uc = son2.Count == 2 && son2.All(x => M(x["sonuc"]) == "ulasilamadi");
-        if (sonuc == "ciddi_sorun" || (sonuc == "ulasilamadi" && uc))
+        var ikiKezUlasilamadi = sonIki.Count == 2 && sonIki.All(x => M(x["sonuc"]) == "ulasilamadi");
+        if (sonuc == "ciddi_sorun" || (sonuc == "ulasilamadi" && ikiKezUlasilamadi))
         {
             app.KayitEkle("takip_uyari", "sahiplendirme", s.Id,
                 M(s["sozlesme_no"]) + " · " + (sonuc == "ciddi_sorun" ? "ciddi sorun" : "üst üste iki kez ulaşılamadı"));

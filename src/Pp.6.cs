@@ -15,7 +15,7 @@ public static partial class Pp
     {
         Kayit hayvan = Bul(app, "hayvan", k["hayvan_id"]) ?? throw new Hata("Hayvan bulunamadı.");
         string tur = M(k["cikis_turu"]);
-        bool oluFamily = tur is "olum" or "otanazi";
+        bool olumVeyaOtanazi = tur is "olum" or "otanazi";
 
         if (eski != null)
         {
@@ -27,7 +27,7 @@ public static partial class Pp
             // turned into an adoption.
             if (eskiTur != tur && ((eskiTur is "olum" or "otanazi" or "sahiplendirme") || tur == "sahiplendirme"))
                 throw new Hata("Bu çıkışın türü değiştirilemez.");
-            if (eskiTur != tur && oluFamily && !Ic && !Hekim(app))
+            if (eskiTur != tur && olumVeyaOtanazi && !Ic && !Hekim(app))
                 throw new Hata("Ölüm / ötanazi kaydını yalnız veteriner hekim girebilir.");
             if (eskiTur is "olum" or "otanazi" && !Ic && !Yonetici(app))
                 throw new Hata("Ölüm ve ötanazi kaydı yalnız yönetici tarafından, hekim onayıyla düzeltilebilir; eski değerler işlem kaydında saklanır.");
@@ -54,12 +54,12 @@ public static partial class Pp
             if (gozlem != null && tur == "olum" && M(k["numune_bilgisi"]).Length == 0)
                 throw new DogrulamaHatasi("numune_bilgisi", "Kuduz gözlemindeki ölümde numune bilgisi zorunludur.");
 
-            if (oluFamily && !Ic && !Hekim(app))
+            if (olumVeyaOtanazi && !Ic && !Hekim(app))
                 throw new Hata("Ölüm / ötanazi kaydını yalnız veteriner hekim girebilir.");
         }
 
         // Ölüm / ötanazi — karar bilgisi zorunlu
-        if (oluFamily)
+        if (olumVeyaOtanazi)
         {
             var yanlis = new Dictionary<string, string>(StringComparer.Ordinal);
             if (M(k["hekim_karar_no"]).Length == 0) yanlis["hekim_karar_no"] = "Hekim karar numarası zorunludur.";

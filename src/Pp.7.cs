@@ -14,19 +14,19 @@ namespace PatiPusula;
 public static partial class Pp
 {
     public static bool Ic => _ic > 0;
-    public static void IcIcinde(System.Action islem)
+    public static void IcIcinde(Action islem)
     { _ic++; try { islem(); } finally { _ic--; } }
-    public static T IcIcinde<T>(System.Func<T> islem)
+    public static T IcIcinde<T>(Func<T> islem)
     { _ic++; try { return islem(); } finally { _ic--; } }
 
-    public static void IcGuncelle(Uygulama app, string v, long id, CY.Veri.Kayit veri)
-        => IcIcinde(() => app.Kaydet(v, veri, id, null, new CY.Veri.KaydetSecenek { Sessiz = true, Denetim = false }));
-    public static long IcEkle(Uygulama app, string v, CY.Veri.Kayit veri, System.Collections.Generic.IEnumerable<CY.Veri.Kayit> kalemler = null)
-        => IcIcinde(() => app.Kaydet(v, veri, null, kalemler == null ? null : new System.Collections.Generic.List<CY.Veri.Kayit>(kalemler), CY.Veri.KaydetSecenek.SessizSecenek));
+    public static void IcGuncelle(Uygulama app, string varlik, long id, Kayit veri)
+        => IcIcinde(() => app.Kaydet(varlik, veri, id, null, new KaydetSecenek { Sessiz = true, Denetim = false }));
+    public static long IcEkle(Uygulama app, string varlik, Kayit veri, IEnumerable<Kayit> kalemler = null)
+        => IcIcinde(() => app.Kaydet(varlik, veri, null, kalemler == null ? null : new List<Kayit>(kalemler), KaydetSecenek.SessizSecenek));
 
     // ---- stok fişi kenetleri ---------------------------------------------
 
-    public static CY.Veri.Kayit FisOnce(CY.Veri.Kayit k, CY.Veri.Kayit eski, Uygulama app, List<CY.Veri.Kayit> kalemler)
+    public static Kayit FisOnce(Kayit k, Kayit eski, Uygulama app, List<Kayit> kalemler)
     {
         // Ic is true inside IcIcinde, so automatic and internal saves skip the manual-source rule.
         // Only user edits get stamped as "elle" or blocked.
@@ -118,13 +118,13 @@ public static partial class Pp
         return k;
     }
 
-    public static void FisSonra(CY.Veri.Kayit k, CY.Veri.Kayit eski, Uygulama app)
+    public static void FisSonra(Kayit k, Kayit eski, Uygulama app)
     {
         var tur = M(k["hareket_turu"]);
         var kalemler = app.Kalemler("stok_hareket", k.Id);
         var tarih = Gun(k["tarih"]);
         var bolundu = false;
-        var yeni = new List<CY.Veri.Kayit>();
+        var yeni = new List<Kayit>();
         var lotKullanim = new Dictionary<long, Dictionary<string, decimal>>();
         // Explicit lots of exits and negative count differences are tallied before splitting so that
         // FEFO leaves out quantities those lines already took.
@@ -149,33 +149,33 @@ public static partial class Pp
             var parcalar = Fefo(app, kartId, Math.Abs(miktar), tarih, tur == "kullanim_cikis", k.Id, lotKullanim[kartId]);
             // A single part with empty lot and the line's own expiry means the card has nothing to
             // split into, so the line is kept as it is.
-            if (parcalar.Count == 1 && parcalar[0].Item1.Length == 0 && parcalar[0].Item2 == M(s["skt"])) { yeni.Add(s); continue; }
+            if (parcalar.Count == 1 && parcalar[0].LotNo.Length == 0 && parcalar[0].Skt == M(s["skt"])) { yeni.Add(s); continue; }
 
             bolundu = true;
             var isaret = miktar < 0 ? -1m : 1m;
             for (var i = 0; i < parcalar.Count; i++)
             {
-                CY.Veri.Kayit satir;
+                Kayit satir;
                 // The first part reuses a copy of the original line, keeping its other fields.
                 // Later parts are new lines that carry only the card, the unit price, the lot and
                 // the quantity.
                 if (i == 0) satir = s.Kopya();
                 else
                 {
-                    satir = new CY.Veri.Kayit();
+                    satir = new Kayit();
                     satir["stok_kart_id"] = kartId;
                     satir["birim_fiyat"] = s["birim_fiyat"];
                 }
-                satir["lot_no"] = parcalar[i].Item1.Length > 0 ? parcalar[i].Item1 : null;
-                satir["skt"] = parcalar[i].Item2.Length > 0 ? parcalar[i].Item2 : null;
+                satir["lot_no"] = parcalar[i].LotNo.Length > 0 ? parcalar[i].LotNo : null;
+                satir["skt"] = parcalar[i].Skt.Length > 0 ? parcalar[i].Skt : null;
                 // The original sign is restored, so a negative count difference stays negative
                 // after it is split.
-                satir["miktar"] = isaret * parcalar[i].Item3;
+                satir["miktar"] = isaret * parcalar[i].Miktar;
                 yeni.Add(satir);
             }
         }
         if (bolundu)
-            IcIcinde(() => app.Kaydet("stok_hareket", new CY.Veri.Kayit(), k.Id, yeni, new CY.Veri.KaydetSecenek { Sessiz = true, Denetim = false }));
+            IcIcinde(() => app.Kaydet("stok_hareket", new Kayit(), k.Id, yeni, new KaydetSecenek { Sessiz = true, Denetim = false }));
 
         foreach (var kartId in kalemler.Select(x => x.Tam("stok_kart_id")).Distinct())
             StokYenile(app, kartId);
@@ -184,7 +184,7 @@ public static partial class Pp
         if (eski != null && !Ic) StokYenileHepsi(app);
     }
 
-    public static void FisSilOnce(CY.Veri.Kayit k, Uygulama app)
+    public static void FisSilOnce(Kayit k, Uygulama app)
     {
         if (!Ic)
         {
@@ -202,7 +202,7 @@ public static partial class Pp
         }
     }
 
-    public static void FisSilSonra(CY.Veri.Kayit k, Uygulama app) => StokYenileHepsi(app);
+    public static void FisSilSonra(Kayit k, Uygulama app) => StokYenileHepsi(app);
 
     // ---- mama ------------------------------------------------------------
 
@@ -266,7 +266,7 @@ public static partial class Pp
 
     // ---- günlük bakım ----------------------------------------------------
 
-    public static CY.Veri.Kayit BakimOnce(CY.Veri.Kayit k, CY.Veri.Kayit eski, Uygulama app)
+    public static Kayit BakimOnce(Kayit k, Kayit eski, Uygulama app)
     {
         // Only one care record is allowed per cage, date and shift. The record's own id is
         // excluded so that it can be edited.
@@ -297,7 +297,7 @@ public static partial class Pp
         return k;
     }
 
-    public static void BakimSonra(CY.Veri.Kayit k, CY.Veri.Kayit eski, Uygulama app)
+    public static void BakimSonra(Kayit k, Kayit eski, Uygulama app)
     {
         // The cage is updated, and the warning below is sent, only when the flag changes from off
         // to on, so saving again does not repeat them.
@@ -306,7 +306,7 @@ public static partial class Pp
             var kafes = Bul(app, "kafes", k["kafes_id"]);
             if (kafes != null)
             {
-                var degisen = new CY.Veri.Kayit();
+                var degisen = new Kayit();
                 // The last-disinfection date only moves forward, so backfilling an older record
                 // does not move it back.
                 if (string.CompareOrdinal(M(kafes["son_dezenfeksiyon"]), Gun(k["tarih"])) < 0)
@@ -321,7 +321,7 @@ public static partial class Pp
                 + app.Goster("gunluk_bakim", "sorun_turu", k["sorun_turu"]) + "): veteriner panosuna düştü.");
     }
 
-    public static void BakimSilOnce(CY.Veri.Kayit k, Uygulama app)
+    public static void BakimSilOnce(Kayit k, Uygulama app)
     {
         if (k.Bool("stok_islendi"))
             throw new Hata("Maması stoktan düşülmüş bakım kaydı silinemez.");
@@ -333,10 +333,10 @@ public static partial class Pp
     /// <summary>
     /// Rounds half away from zero, so 2.345 becomes 2.35, unlike banker's rounding.
     /// </summary>
-    public static decimal Yuvarla(decimal x, int n = 2) => System.Math.Round(x, n, System.MidpointRounding.AwayFromZero);
-    public static double Yuvarla(double x, int n) => System.Math.Round(x, n, System.MidpointRounding.AwayFromZero);
-    public static string T(System.DateTime t) => t.ToString("yyyy-MM-dd", Inv);
-    public static string TS(System.DateTime t) => t.ToString("yyyy-MM-dd HH:mm:ss", Inv);
+    public static decimal Yuvarla(decimal x, int n = 2) => Math.Round(x, n, MidpointRounding.AwayFromZero);
+    public static double Yuvarla(double x, int n) => Math.Round(x, n, MidpointRounding.AwayFromZero);
+    public static string T(DateTime t) => t.ToString("yyyy-MM-dd", Inv);
+    public static string TS(DateTime t) => t.ToString("yyyy-MM-dd HH:mm:ss", Inv);
     /// <summary>
     /// Keeps the first 10 characters, which is the yyyy-MM-dd part of a timestamp. Shorter input is
     /// returned unchanged.
@@ -348,7 +348,7 @@ public static partial class Pp
     public static long? DakikaFark(object a, object b)
     {
         var x = Cevir.Tarih(M(a)); var y = Cevir.Tarih(M(b));
-        return x == null || y == null ? null : (long)System.Math.Round((y.Value - x.Value).TotalMinutes, System.MidpointRounding.AwayFromZero);
+        return x == null || y == null ? null : (long)Math.Round((y.Value - x.Value).TotalMinutes, MidpointRounding.AwayFromZero);
     }
     public static string DakikaEkle(object ts, long dk)
     { var x = Cevir.Tarih(M(ts)); return x == null ? string.Empty : TS(x.Value.AddMinutes(dk)); }
@@ -360,11 +360,11 @@ public static partial class Pp
     public static decimal Oran(decimal pay, decimal payda, int basamak = 1) => payda <= 0 ? 0 : Yuvarla(pay / payda * 100m, basamak);
     public static string Kg(object x, int basamak = 1) => Cevir.Ondalik(x).SayiKisa(basamak) + " kg";
 
-    public static CY.Veri.Kayit Bul(Uygulama app, string v, object id) { var k = Cevir.Tam(id); return k > 0 ? app.Bul(v, k) : null; }
-    public static string Ad(Uygulama app, string v, object id) { var k = Cevir.Tam(id); return k > 0 ? app.GorunumAdi(v, k) : "—"; }
-    public static string HayvanAdi(CY.Veri.Kayit h) => h == null ? "—" : (M(h["kayit_no"]) + " " + M(h["ad"])).Trim();
+    public static Kayit Bul(Uygulama app, string varlik, object id) { var kayitId = Cevir.Tam(id); return kayitId > 0 ? app.Bul(varlik, kayitId) : null; }
+    public static string Ad(Uygulama app, string varlik, object id) { var kayitId = Cevir.Tam(id); return kayitId > 0 ? app.GorunumAdi(varlik, kayitId) : "—"; }
+    public static string HayvanAdi(Kayit h) => h == null ? "—" : (M(h["kayit_no"]) + " " + M(h["ad"])).Trim();
     public static string KullaniciAd(Uygulama app, object id) => Cevir.Tam(id) > 0 ? app.KullaniciAdi(Cevir.Tam(id)) ?? "—" : "—";
-    public static string Secim(Uygulama app, string v, string alan, object deger) => M(deger).Length == 0 ? "—" : app.Goster(v, alan, deger);
+    public static string Secim(Uygulama app, string varlik, string alan, object deger) => M(deger).Length == 0 ? "—" : app.Goster(varlik, alan, deger);
 
     // ---- oturum ----------------------------------------------------------
 
@@ -382,11 +382,11 @@ public static partial class Pp
     public static string KullaniciRolu(Uygulama app, long kullaniciId)
         => kullaniciId <= 0 ? string.Empty : app.Db.DegerMetin("SELECT `rol` FROM `sistem_kullanici` WHERE `id` = ?", kullaniciId) ?? string.Empty;
     /// <summary>Oturumdaki kullanıcıya bağlı kliniklerin idleri; oturum yoksa boş.</summary>
-    public static System.Collections.Generic.List<long> KullaniciKlinikleri(Uygulama app)
-    { var k = app.Kimlik.KullaniciId; return k == null ? new System.Collections.Generic.List<long>() : app.Db.KolonTam("SELECT `id` FROM `klinik` WHERE `kullanici_id` = ?", k.Value); }
+    public static List<long> KullaniciKlinikleri(Uygulama app)
+    { var kullaniciId = app.Kimlik.KullaniciId; return kullaniciId == null ? new List<long>() : app.Db.KolonTam("SELECT `id` FROM `klinik` WHERE `kullanici_id` = ?", kullaniciId.Value); }
 
     /// <summary>WHERE koşulu; idler boşsa hiçbir kayıt eşleşmez. İçerik sayısal → enjeksiyon yok.</summary>
-    public static string IdKosulu(string kolon, System.Collections.Generic.IEnumerable<long> idler)
+    public static string IdKosulu(string kolon, IEnumerable<long> idler)
     { var liste = idler.Distinct().ToList(); return liste.Count == 0 ? "1=0" : $"`{kolon}` IN (" + string.Join(",", liste.Select(x => x.ToString(Inv))) + ")"; }
 
     /// <summary>
@@ -396,12 +396,12 @@ public static partial class Pp
     public static string Maskele(object tckn) { var s = M(tckn); return s.Length == 0 ? string.Empty : s.Length < 5 ? new string('*', s.Length) : $"{s[..2]}{new string('*', s.Length - 4)}{s[^2..]}"; }
     public static string TcknGoster(Uygulama app, object tckn) => KisiselVeriGorur(app) ? M(tckn) : Maskele(tckn);
     public static string AdMaskele(object ad)
-        => string.Join(" ", M(ad).Split(' ', System.StringSplitOptions.RemoveEmptyEntries)
+        => string.Join(" ", M(ad).Split(' ', StringSplitOptions.RemoveEmptyEntries)
             .Select(p => p.Length <= 2 ? p : p[..2] + new string('*', p.Length - 2)));
     public static string AdGoster(Uygulama app, object ad) => KisiselVeriGorur(app) ? M(ad) : AdMaskele(ad);
     /// <summary>Kara liste karşılaştırması için TCKN'nin SHA-256 özeti; düz TCKN saklanmaz.</summary>
     public static string TcknOzeti(string tckn)
-        => Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes("PatiPusula|kara-liste|" + tckn.Trim())));
+        => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes("PatiPusula|kara-liste|" + tckn.Trim())));
     public static bool KaraListede(Uygulama app, object tckn)
     { var t = M(tckn); return t.Length == 11 && app.Db.DegerTam("SELECT COUNT(*) FROM `kara_liste` WHERE `tckn_ozeti` = ?", TcknOzeti(t)) > 0; }
 }

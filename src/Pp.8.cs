@@ -75,15 +75,15 @@ namespace PatiPusula
         /// <summary>Bir lotun bakiyesi; lot ya da SKT yoksa boş metin.</summary>
         public sealed record Lot(string LotNo, string Skt, decimal Kalan);
 
-        public static readonly System.Globalization.CultureInfo Inv = System.Globalization.CultureInfo.InvariantCulture;
+        public static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
         /// <summary>Doğum tarihinden bu yana geçen tam yıl.</summary>
         public static int? Yas(object dogum)
         {
             // The value is first turned into text by M, then parsed. Unparseable input gives null.
-            DateTime? t = CY.Veri.Cevir.Tarih(M(dogum));
+            DateTime? t = Cevir.Tarih(M(dogum));
             if (t == null) return null;
-            DateTime bugun = CY.Veri.Saat.Bugun;
+            DateTime bugun = Saat.Bugun;
             int yas = bugun.Year - t.Value.Year;
             // If this year's birthday is still ahead, one year comes off. Born 2020-06-10, on
             // 2025-06-09 the result is 4.
@@ -107,11 +107,11 @@ namespace PatiPusula
         /// A point at exactly 0,0 counts as having no location, as does a missing part.
         /// </summary>
         public static bool KonumVar(object enlem, object boylam)
-            => M(enlem).Length > 0 && M(boylam).Length > 0 && !(CY.Veri.Cevir.Ondalik(enlem) == 0m && CY.Veri.Cevir.Ondalik(boylam) == 0m);
+            => M(enlem).Length > 0 && M(boylam).Length > 0 && !(Cevir.Ondalik(enlem) == 0m && Cevir.Ondalik(boylam) == 0m);
 
         /// <summary>Tarayıcıda haritada göstermek için bağlantı (anahtarsız).</summary>
         public static string HaritaBaglantisi(object enlem, object boylam)
-            => "https://www.openstreetmap.org/?mlat=" + CY.Veri.Cevir.Ondalik(enlem).ToString("0.######", Inv) + "&mlon=" + CY.Veri.Cevir.Ondalik(boylam).ToString("0.######", Inv) + "#map=17/" + CY.Veri.Cevir.Ondalik(enlem).ToString("0.######", Inv) + "/" + CY.Veri.Cevir.Ondalik(boylam).ToString("0.######", Inv);
+            => "https://www.openstreetmap.org/?mlat=" + Cevir.Ondalik(enlem).ToString("0.######", Inv) + "&mlon=" + Cevir.Ondalik(boylam).ToString("0.######", Inv) + "#map=17/" + Cevir.Ondalik(enlem).ToString("0.######", Inv) + "/" + Cevir.Ondalik(boylam).ToString("0.######", Inv);
 
         /// <summary>Günle ölçülen ayar; negatif değer sıfıra çekilir.</summary>
         public static int AyarGun(Uygulama app, string anahtar, int varsayilan)
@@ -124,10 +124,10 @@ namespace PatiPusula
 
         public static bool YasakliIrk(Uygulama app, object irk)
         {
-            string p = CY.Veri.Tr.TrKucuk(M(irk));
+            string irkMetni = Tr.TrKucuk(M(irk));
             // Matches by containment after Turkish lower-casing, so "pit bull terrier mix" is also
             // caught. An empty breed is never banned.
-            return p.Length > 0 && YasakliIrklar(app).Any(y => p.Contains(CY.Veri.Tr.TrKucuk(y), StringComparison.Ordinal));
+            return irkMetni.Length > 0 && YasakliIrklar(app).Any(y => irkMetni.Contains(Tr.TrKucuk(y), StringComparison.Ordinal));
         }
 
         /// <summary>Aciliyete göre hedef dakika (ayardan).</summary>
@@ -151,7 +151,7 @@ namespace PatiPusula
             return "https://wa.me/" + rakam + "?text=" + Uri.EscapeDataString(metin);
         }
 
-        public sealed record HakedisSatiri(Kayit Operasyon, Kayit Hayvan, bool Kota, bool Mukerrer, bool Olum, bool Dahil);
+        public sealed record HakedisSatiri(Kayit Operasyon, Kayit Hayvan, bool KotaAsimi, bool Mukerrer, bool Olum, bool Dahil);
         public sealed record HakedisOnizleme(Kayit Klinik, string Donem, List<HakedisSatiri> Satirlar, decimal AraToplam, decimal KdvOrani, decimal Kdv, decimal GenelToplam, int KotaAsimi, int OlumHaric);
     }
 }

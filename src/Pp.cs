@@ -7,7 +7,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Controls;
-using Vt = System.Windows.FrameworkElement;
 namespace PatiPusula;
 public static partial class Pp
 {
@@ -25,7 +24,7 @@ public static partial class Pp
         var kafesler = app.Db.Satirlar("SELECT `id`, `kod` FROM `kafes`")
             .ToDictionary(r => r.Id, r => r.Metin("kod"));
         string KafesKodu(Kayit h) => kafesler.TryGetValue(h.Tam("mevcut_kafes_id"), out var kod) ? kod : "—";
-        string Gecti(string vade, bool yapildi) => yapildi ? "yapildi" : string.CompareOrdinal(vade, tarih) < 0 ? "geciken" : "yapilacak";
+        string VadeDurumu(string vade, bool yapildi) => yapildi ? "yapildi" : string.CompareOrdinal(vade, tarih) < 0 ? "geciken" : "yapilacak";
 
         // Devam eden tedaviler
         foreach (Kayit k in app.Db.Satirlar(
@@ -78,7 +77,7 @@ public static partial class Pp
             isler.Add(new GunlukIs("asi", h, KafesKodu(h), app.Goster("asi_uygulama", "asi_turu", s["asi_turu"]),
                 "Planlanan " + Tr.TarihBicim(s["sonraki_tarih"]) +
                 (doz > 1 ? " · " + N(doz) + ". doz" : string.Empty),
-                Gecti(M(s["sonraki_tarih"]), false), "asi_uygulama", s.Id, 0));
+                VadeDurumu(M(s["sonraki_tarih"]), false), "asi_uygulama", s.Id, 0));
         }
         // Yapilan asılar
         foreach (Kayit b in app.Listele("asi_uygulama", new Kosul {["tarih"] = tarih}, "id ASC"))
@@ -95,7 +94,7 @@ public static partial class Pp
             if (!hayvanlar.TryGetValue(c.Tam("hayvan_id"), out Kayit h)) { continue; }
             isler.Add(new GunlukIs("postop", h, KafesKodu(h), "Post-op kontrol",
                 M(c["operasyon_no"]) + " · " + Tr.TarihBicim(c["tarih"]) + " operasyonu",
-                Gecti(M(c["postop_kontrol_tarihi"]), false), "kisirlastirma", c.Id, 0));
+                VadeDurumu(M(c["postop_kontrol_tarihi"]), false), "kisirlastirma", c.Id, 0));
         }
         // Dikiş alma
         foreach (Kayit d in app.Listele("kisirlastirma",
@@ -104,7 +103,7 @@ public static partial class Pp
             if (!hayvanlar.TryGetValue(d.Tam("hayvan_id"), out Kayit h)) { continue; }
             isler.Add(new GunlukIs("dikis", h, KafesKodu(h), "Dikiş alma",
                 M(d["operasyon_no"]) + " · " + app.Goster("kisirlastirma", "yontem", d["yontem"]),
-                Gecti(M(d["dikis_alma_tarihi"]), false), "kisirlastirma", d.Id, 0));
+                VadeDurumu(M(d["dikis_alma_tarihi"]), false), "kisirlastirma", d.Id, 0));
         }
         // Kontrol muayeneleri
         foreach (Kayit e in app.Listele("muayene",
@@ -114,7 +113,7 @@ public static partial class Pp
             isler.Add(new GunlukIs("kontrol", h, KafesKodu(h), "Kontrol muayenesi",
                 M(e["muayene_no"]) + " · " +
                 (M(e["teshis"]) is { Length: > 0 } t ? t : app.Goster("muayene", "muayene_turu", e["muayene_turu"])),
-                Gecti(M(e["kontrol_tarihi"]), false), "muayene", e.Id, 0));
+                VadeDurumu(M(e["kontrol_tarihi"]), false), "muayene", e.Id, 0));
         }
         // Karantina bitenler
         foreach (Kayit k in hayvanlar.Values.Where(h => (string)h["durum"] == "karantina" &&
@@ -122,7 +121,7 @@ public static partial class Pp
         {
             isler.Add(new GunlukIs("karantina", k, KafesKodu(k), "Karantina bitti",
                 "Bitiş " + Tr.TarihBicim(k["karantina_bitis"]) + " · hekim değerlendirmesi ve kafes transferi",
-                Gecti(M(k["karantina_bitis"]), false), "hayvan", k.Id, 0));
+                VadeDurumu(M(k["karantina_bitis"]), false), "hayvan", k.Id, 0));
         }
         // Kuduz gözlemi bitenler / günleri
         foreach (Kayit g in app.Listele("kuduz_gozlem", new Kosul {["sonuc"] = "devam"}))
@@ -267,7 +266,7 @@ public static partial class Pp
         // 20 % gives 200 tax and 1200 total.
         decimal kdv = Yuvarla(araToplam * oran / 100, 2);
         return new HakedisOnizleme(klinik, donem, satirlar, Yuvarla(araToplam, 2), oran, kdv,
-            Yuvarla(araToplam + kdv, 2), satirlar.Count(s => s.Kota), satirlar.Count(s => s.Olum && !s.Dahil));
+            Yuvarla(araToplam + kdv, 2), satirlar.Count(s => s.KotaAsimi), satirlar.Count(s => s.Olum && !s.Dahil));
     }
 
     public static Kayit HakedisOnce(Kayit k, Kayit eski, Uygulama app)
@@ -333,7 +332,7 @@ public static partial class Pp
                              IdKosulu("id", disaridakiOlumler));
             }
             // Quota flags are written one row at a time after the linking updates.
-            foreach (HakedisSatiri s in o.Satirlar.Where(s => s.Kota))
+            foreach (HakedisSatiri s in o.Satirlar.Where(s => s.KotaAsimi))
             {
                 app.Db.Sorgu("UPDATE `kisirlastirma` SET `kota_asimi` = 1 WHERE `id` = ?", s.Operasyon.Id);
             }

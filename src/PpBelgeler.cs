@@ -56,16 +56,16 @@ public static class PpBelgeler
         try
         {
             var yol = app.DosyaYolu(s);
-            if (System.IO.File.Exists(yol))
+            if (File.Exists(yol))
             {
                 b.Gorsel(yol, yukseklik, null, Hiza.Ortala);
             }
         }
-        catch (Exception ex) when (ex is System.IO.IOException or ArgumentException or UnauthorizedAccessException)
+        catch (Exception ex) when (ex is IOException or ArgumentException or UnauthorizedAccessException)
         {
             // Only the file name is shown, escaped, so the stored relative folder does not appear
             // on paper.
-            b.Not("Fotoğraf okunamadı: " + K(System.IO.Path.GetFileName(s)));
+            b.Not("Fotoğraf okunamadı: " + K(Path.GetFileName(s)));
         }
     }
 
@@ -780,7 +780,7 @@ public static class PpBelgeler
                 K(Pp.HayvanAdi(s.Hayvan)) + (M(s.Hayvan?["mikrocip_no"]).Length > 0 ? "\n" + K(s.Hayvan?["mikrocip_no"]) : string.Empty),
                 Pp.Secim(app, "hayvan", "tur", s.Hayvan?["tur"]) + " · " + Pp.Secim(app, "hayvan", "cinsiyet", s.Hayvan?["cinsiyet"]),
                 app.Goster("kisirlastirma", "yontem", s.Operasyon["yontem"]), Tr.ParaBicim(s.Operasyon["birim_bedel"]),
-                s.Kota ? "Kota aşımı" : M(s.Operasyon["kota_asimi"]) == "1" ? "Kota aşımı" : string.Empty,
+                s.KotaAsimi ? "Kota aşımı" : M(s.Operasyon["kota_asimi"]) == "1" ? "Kota aşımı" : string.Empty,
             }).ToList(), new[] { 6 }, null);
         b.Toplamlar(new[]
         {
