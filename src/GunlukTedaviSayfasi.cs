@@ -253,16 +253,16 @@ public static class GunlukTedaviSayfasi
 
     private static void Yazdir(Uygulama app, string tarih, List<Pp.GunlukIs> isler)
     {
-        var a4 = BelgeServisi.Yazici(app, "Günlük tedavi ve aşı çizelgesi", Tr.TarihUzun(tarih),
+        var yazici = BelgeServisi.Yazici(app, "Günlük tedavi ve aşı çizelgesi", Tr.TarihUzun(tarih),
             tarih: Cevir.Tarih(tarih) ?? DateTime.Today);
-        a4.TanimTablosu(new[]
+        yazici.TanimTablosu(new[]
         {
             ("Yapılacak", Pp.N(isler.Count(i => i.Durum == "yapilacak"))),
             ("Geciken", Pp.N(isler.Count(i => i.Durum == "geciken"))),
             ("Yapılan", Pp.N(isler.Count(i => i.Durum == "yapildi"))),
             ("Hayvan", Pp.N(isler.Select(i => i.Hayvan.Id).Distinct().Count())),
         });
-        a4.Tablo(new[] { "Kafes", "Hayvan", "İş", "Ayrıntı", "Durum", "Uygulayan / saat" },
+        yazici.Tablo(new[] { "Kafes", "Hayvan", "İş", "Ayrıntı", "Durum", "Uygulayan / saat" },
             isler.Select(i => (IReadOnlyList<string>)new[]
             {
                 i.KafesKod, BelgeBicim.Kacis(Pp.HayvanAdi(i.Hayvan)),
@@ -270,9 +270,9 @@ public static class GunlukTedaviSayfasi
                 BelgeBicim.Kacis(i.Ayrinti),
                 i.Durum == "yapildi" ? "Yapıldı" : i.Durum == "geciken" ? "GECİKTİ" : "□", "",
             }).ToList(), yukseklik: 22f);
-        a4.Not("Uygulanan her doz programda 'Uygulandı' ile işlenir; stok çıkışı son kullanma " +
+        yazici.Not("Uygulanan her doz programda 'Uygulandı' ile işlenir; stok çıkışı son kullanma " +
             "tarihi en yakın lottan (FEFO) yapılır. Uygulanamayan işin nedenini yazın.");
-        a4.Imzalar("Hazırlayan tekniker", "Sorumlu veteriner hekim");
-        DisaAktar.Pdf(app, a4, "tedavi-cizelgesi-" + tarih);
+        yazici.Imzalar("Hazırlayan tekniker", "Sorumlu veteriner hekim");
+        DisaAktar.Pdf(app, yazici, "tedavi-cizelgesi-" + tarih);
     }
 }

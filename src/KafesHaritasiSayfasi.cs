@@ -48,7 +48,7 @@ public static class KafesHaritasiSayfasi
                 { if (Gezgin.YeniKayit("tesis") != null) b.Yenile(); }) : null);
 
         // tesis seçimi + hızlı kafes bulma (QR kod / kafes kodu)
-        Border segmentKutu = Ui.Segment(tesisler.Select(t => (M(t["ad"]), t.Id == tesisId, (System.Action)(() =>
+        Border segmentKutu = Ui.Segment(tesisler.Select(t => (M(t["ad"]), t.Id == tesisId, (Action)(() =>
         { b.Parametreler.Clear(); b.Parametreler["tesis"] = t.Id.ToString(Pp.Inv);
           b.Yenile(); }))));
         MetinAlani qr = Ui.Metin(null, null, "QR / kafes kodu okutun, Enter");
@@ -191,7 +191,7 @@ public static class KafesHaritasiSayfasi
     private static string N(long x) => Pp.N(x);
 
     private static Border KafesKutusu(Uygulama app, SayfaBaglami b, Kayit k, List<Kayit> hayvanlar,
-        Dictionary<long, Kayit> gozlemler, bool secili, bool tasiyabilir, System.Action sec)
+        Dictionary<long, Kayit> gozlemler, bool secili, bool tasiyabilir, Action sec)
     {
         int dolu = hayvanlar.Count;
         long kapasite = k.Tam("kapasite");
@@ -208,21 +208,21 @@ public static class KafesHaritasiSayfasi
         {
             Width = 168, MinHeight = 104, Margin = new Thickness(0, 0, 10, 10), Padding = new Thickness(10, 8, 10, 8),
             CornerRadius = new CornerRadius(8), BorderThickness = new Thickness(secili ? 2.5 : 1.2),
-            Cursor = System.Windows.Input.Cursors.Hand, AllowDrop = tasiyabilir,
+            Cursor = Cursors.Hand, AllowDrop = tasiyabilir,
             ToolTip = M(k["kod"]) + " · " + app.Goster("kafes", "tur", tur) + " · " + app.Goster("kafes", "uygun_tur", k["uygun_tur"])
                       + (M(k["sonraki_dezenfeksiyon"]).Length > 0 ? "\nSonraki dezenfeksiyon: " + Tr.TarihBicim(k["sonraki_dezenfeksiyon"]) : ""),
         };
         kutu.SetResourceReference(Border.BackgroundProperty, ic);
         kutu.SetResourceReference(Border.BorderBrushProperty, secili ? "AccentBrush" : cerceve);
 
-        StackPanel talar = new();
+        StackPanel icerik = new();
         DockPanel ust = new();
         TextBlock sayi = Ui.Yazi(N(dolu) + "/" + N(kapasite), false, 13, true);
         DockPanel.SetDock(sayi, Dock.Right);
         ust.Children.Add(sayi);
         ust.Children.Add(Ui.Yazi(M(k["kod"]), false, 14, true));
-        talar.Children.Add(ust);
-        talar.Children.Add(Ui.Yazi(app.Goster("kafes", "tur", tur)
+        icerik.Children.Add(ust);
+        icerik.Children.Add(Ui.Yazi(app.Goster("kafes", "tur", tur)
             + (durum != "aktif" ? " · " + app.Goster("kafes", "durum", durum) : ""), true, 11.5));
 
         WrapPanel cipler = new() { Margin = new Thickness(0, 6, 0, 0) };
@@ -236,7 +236,7 @@ public static class KafesHaritasiSayfasi
             string gozlemNotu = gozlemler.TryGetValue(h.Id, out Kayit gozlem)
                 ? " · G" + N(Pp.KalanGun(gozlem))
                 : M(h["durum"]) == "karantina" && M(h["karantina_bitis"]).Length > 0
-                    ? " · K" + N(System.Math.Max(0, Pp.GunFark(Tr.Bugun(), h["karantina_bitis"]))) : "";
+                    ? " · K" + N(Math.Max(0, Pp.GunFark(Tr.Bugun(), h["karantina_bitis"]))) : "";
             Border cip = new()
             {
                 CornerRadius = new CornerRadius(10), Padding = new Thickness(7, 2, 7, 2),
@@ -264,8 +264,8 @@ public static class KafesHaritasiSayfasi
             cipler.Children.Add(cip);
         }
         if (hayvanlar.Count > 6) cipler.Children.Add(Ui.Yazi("+" + N(hayvanlar.Count - 6), true, 11.5));
-        talar.Children.Add(cipler);
-        kutu.Child = talar;
+        icerik.Children.Add(cipler);
+        kutu.Child = icerik;
 
         // The click handler is attached to the box itself, so it also runs when the mouse is
         // released over a chip.
@@ -331,7 +331,7 @@ public static class KafesHaritasiSayfasi
     };
 
     private static Border SeciliKafesPaneli(Uygulama app, SayfaBaglami b, Kayit k, List<Kayit> hayvanlar,
-        string? mod, System.Action yenile)
+        string? mod, Action yenile)
     {
         List<UIElement> ic = new();
         int dolu = hayvanlar.Count;
@@ -439,14 +439,14 @@ public static class KafesHaritasiSayfasi
         SecimAlani mama = Ui.Secim("Mama", mamalar.Select(m => new SecimOgesi(m.Id.ToString(Pp.Inv), M(m["ad"]))),
             varsayilanMama?.Id.ToString(Pp.Inv), "Mama verilmedi");
         // önerilen miktar = kafesteki hayvanların günlük mama hesabının yarısı
-        decimal oranK = app.SektorAyarOndalik("mama_oran_kopek", 25), oranC = app.SektorAyarOndalik("mama_oran_kedi", 20);
+        decimal oranKopek = app.SektorAyarOndalik("mama_oran_kopek", 25), oranKedi = app.SektorAyarOndalik("mama_oran_kedi", 20);
         decimal gunluk = hayvanlar.Sum(h =>
         {
             decimal kg = h.Ondalik("agirlik_kg");
             // A missing or zero weight falls back to the configured average for the species
             // (defaults: 4 kg for a cat, 18 kg for a dog).
             if (kg <= 0) kg = M(h["tur"]) == "kedi" ? app.SektorAyarOndalik("ort_kilo_kedi", 4) : app.SektorAyarOndalik("ort_kilo_kopek", 18);
-            return kg * (M(h["tur"]) == "kedi" ? oranC : oranK) / 1000;
+            return kg * (M(h["tur"]) == "kedi" ? oranKedi : oranKopek) / 1000;
         });
         SayiAlani kg = Ui.Sayi("Verilen mama", Pp.Yuvarla(gunluk / 2, 2), 2, "kg", false,
             "Öneri: günlük ihtiyacın yarısı (" + Pp.Kg(gunluk, 2) + " / gün).", null, 0m);
@@ -481,7 +481,7 @@ public static class KafesHaritasiSayfasi
                 ["beslendi"] = beslendi.Deger ? 1 : 0, ["su_verildi"] = su.Deger ? 1 : 0,
                 ["temizlendi"] = temiz.Deger ? 1 : 0, ["dezenfekte_edildi"] = dez.Deger ? 1 : 0,
                 ["ilac_verildi"] = ilac.Deger ? 1 : 0, ["sorun_var"] = sorun.Deger ? 1 : 0,
-                ["sorun_turu"] = sorun.Deger ? (object)sorunTuru.SeciliDeger! : null,
+                ["sorun_turu"] = sorun.Deger ? sorunTuru.SeciliDeger : null,
                 ["gozlem_notu"] = not.Deger, ["foto"] = foto, ["kayit_zamani"] = Tr.Simdi()
             }))) return;
             KayitIslemleri.Duyur("gunluk_bakim");
@@ -495,7 +495,7 @@ public static class KafesHaritasiSayfasi
         List<Kayit> bugunku = app.Listele("gunluk_bakim", new Kosul { ["kafes_id"] = k.Id, ["tarih"] = Tr.Bugun() }, "kayit_zamani ASC");
         return Ui.Kart(Ui.Dikey(10,
             Ui.Form(new[] {
-                (vardiyaAlan as System.Windows.UIElement, AlanGenisligi.Yarim),
+                (vardiyaAlan as UIElement, AlanGenisligi.Yarim),
                 (mama, AlanGenisligi.Yarim), (kg, AlanGenisligi.Tam12),
             }),
             Ui.Izgara(new[] { beslendi, su, temiz, dez, ilac, sorun }),

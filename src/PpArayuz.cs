@@ -24,7 +24,7 @@ public static class PpArayuz
         var panel = new System.Windows.Controls.WrapPanel();
         foreach (var x in d.Where(x => x is not null))
         {
-            if (x is FrameworkElement f) f.Margin = new System.Windows.Thickness(0, 0, 8, 8);
+            if (x is FrameworkElement f) f.Margin = new Thickness(0, 0, 8, 8);
             panel.Children.Add(x!);
         }
         return panel;
@@ -85,16 +85,16 @@ public static class PpArayuz
     // ------------------------------------------------------------------
     public static UIElement IhbarDetay(Kayit k, Uygulama app)
     {
-        var uyari = new List<UIElement>();
+        var ic = new List<UIElement>();
         if (Pp.IhbarGecikti(k))
-            uyari.Add(Ui.Uyari("Acil ihbar hedef süreyi aştı (eskalasyon " + Tr.TarihSaatBicim(k["eskalasyon_zamani"]) + ").", "hata"));
+            ic.Add(Ui.Uyari("Acil ihbar hedef süreyi aştı (eskalasyon " + Tr.TarihSaatBicim(k["eskalasyon_zamani"]) + ").", "hata"));
         var kabuller = app.Listele("kabul", new Kosul { ["ihbar_id"] = k.Id }, "tarih_saat ASC");
         // A response time of zero or less is treated as not yet answered and shown as a dash.
-        uyari.Add(Kutular(
+        ic.Add(Kutular(
             Ui.Istatistik("Yanıt süresi", k.Tam("yanit_suresi_dk") > 0 ? Pp.N(k.Tam("yanit_suresi_dk")) + " dk" : "—", "saat", "mavi", "Hedef " + Pp.N(Pp.HedefDakika(app, M(k["aciliyet"]))) + " dk"),
             Ui.Istatistik("Kabul edilen", Pp.N(kabuller.Count), "pati", kabuller.Count > 0 ? "yesil" : "gri")));
         if (kabuller.Count > 0)
-            uyari.Add(Ui.Tablo(new TabloSutunu[] { "Kabul", "Hayvan" }, kabuller.Select(x => new object[] { Ui.Baglanti(M(x["kabul_no"]), () => Gezgin.Ac("kabul", x.Id)), Pp.Ad(app, "hayvan", x["hayvan_id"]) }).ToList(), bos: "Kayıt bulunamadı."));
+            ic.Add(Ui.Tablo(new TabloSutunu[] { "Kabul", "Hayvan" }, kabuller.Select(x => new object[] { Ui.Baglanti(M(x["kabul_no"]), () => Gezgin.Ac("kabul", x.Id)), Pp.Ad(app, "hayvan", x["hayvan_id"]) }).ToList(), bos: "Kayıt bulunamadı."));
         var dugme = new List<UIElement?>();
         if (Pp.KonumVar(k["konum_enlem"], k["konum_boylam"]))
             dugme.Add(Ui.Buton("Haritada aç", "ikincil", "harita", () => Ileti.Baglanti(Pp.HaritaBaglantisi(k["konum_enlem"], k["konum_boylam"]))));
@@ -106,8 +106,8 @@ public static class PpArayuz
         if (M(k["konu"]) == "isirma_vakasi" && kabuller.Count > 0 && Pp.AktifGozlem(app, kabuller[^1].Tam("hayvan_id")) is null)
             dugme.Add(YeniDugme(app, "kuduz_gozlem", "Kuduz gözlemi aç", "uyari",
                 new { hayvan_id = kabuller[^1].Tam("hayvan_id"), ihbar_id = k.Id, olay_adresi = M(k["adres"]), baslangic = Tr.Bugun() }, "ana"));
-        uyari.Add(Dugmeler(dugme.ToArray()));
-        return Ui.Bolum("Görev", Ui.Dikey(10, uyari.ToArray()));
+        ic.Add(Dugmeler(dugme.ToArray()));
+        return Ui.Bolum("Görev", Ui.Dikey(10, ic.ToArray()));
     }
 
     // ------------------------------------------------------------------
@@ -140,18 +140,18 @@ public static class PpArayuz
 
     public static UIElement HayvanDetay(Kayit k, Uygulama app)
     {
-        var uyari = new List<UIElement>();
+        var ic = new List<UIElement>();
         var gozlem = Pp.AktifGozlem(app, k.Id);
         if (gozlem is not null)
-            uyari.Add(Ui.Uyari("Kuduz gözleminde: " + Pp.N(Pp.KalanGun(gozlem)) + " gün kaldı (bitiş " + Tr.TarihBicim(gozlem["bitis"]) + "). Sahiplendirme, bırakma ve operasyon kilitli.", "hata"));
+            ic.Add(Ui.Uyari("Kuduz gözleminde: " + Pp.N(Pp.KalanGun(gozlem)) + " gün kaldı (bitiş " + Tr.TarihBicim(gozlem["bitis"]) + "). Sahiplendirme, bırakma ve operasyon kilitli.", "hata"));
         // Karantina end on or before today, compared as ordinal date strings, adds the note that
         // the period has ended and a vet review is pending.
         if (M(k["durum"]) == "karantina" && M(k["karantina_bitis"]).Length > 0)
-            uyari.Add(Ui.Uyari("Karantina bitişi " + Tr.TarihBicim(k["karantina_bitis"]) + (string.CompareOrdinal(M(k["karantina_bitis"]), Tr.Bugun()) <= 0 ? " — süre doldu, hekim değerlendirmesi bekliyor." : "."), "bilgi"));
+            ic.Add(Ui.Uyari("Karantina bitişi " + Tr.TarihBicim(k["karantina_bitis"]) + (string.CompareOrdinal(M(k["karantina_bitis"]), Tr.Bugun()) <= 0 ? " — süre doldu, hekim değerlendirmesi bekliyor." : "."), "bilgi"));
         if (Pp.YasakliIrk(app, k["irk"]))
-            uyari.Add(Ui.Uyari(M(k["irk"]) + " yasaklı ırk listesinde (5199/14): sahiplendirilemez.", "uyari"));
+            ic.Add(Ui.Uyari(M(k["irk"]) + " yasaklı ırk listesinde (5199/14): sahiplendirilemez.", "uyari"));
         var kuduz = Pp.KuduzGecerli(app, k);
-        uyari.Add(Kutular(
+        ic.Add(Kutular(
             Ui.Istatistik("Kalış", Pp.BarinaktaGun(app, k) is { } gun ? Pp.N(gun) + " gün" : "—", "takvim", "mavi", "Giriş " + Tr.TarihBicim(k["giris_tarihi"])),
             Ui.Istatistik("Yaş", Pp.YasMetni(k), "pati", "turuncu", Pp.Secim(app, "hayvan", "cinsiyet", k["cinsiyet"])),
             Ui.Istatistik("Kuduz aşısı", kuduz ? "Geçerli" : "Geçersiz", "kalkan", kuduz ? "yesil" : "kirmizi", M(k["son_kuduz_asi"]).Length > 0 ? Tr.TarihBicim(k["son_kuduz_asi"]) : "Kayıt yok"),
@@ -160,7 +160,7 @@ public static class PpArayuz
         // Action buttons are hidden for animals that have left; a neutered animal gets no
         // neutering button, and an animal under observation gets no second observation button.
         if (M(k["durum"]) != "cikis_yapti")
-            uyari.Add(Dugmeler(
+            ic.Add(Dugmeler(
                 YeniDugme(app, "muayene", "Muayene", "saglik", new { hayvan_id = k.Id, muayene_turu = "kontrol" }),
                 YeniDugme(app, "asi_uygulama", "Aşı / parazit", "kalkan", new { hayvan_id = k.Id }),
                 YeniDugme(app, "kafes_transfer", "Kafes transferi", "ileri", new { hayvan_id = k.Id }),
@@ -169,14 +169,14 @@ public static class PpArayuz
                 YeniDugme(app, "cikis", "Çıkış", "cikis", new { hayvan_id = k.Id })));
 
         var gecmis = Gecmis(app, k.Id);
-        uyari.Add(Ui.UstBaslik("Geçmiş (" + Pp.N(gecmis.Count) + ")"));
-        uyari.Add(Ui.Tablo(new TabloSutunu[] { new("Tarih", false, "Auto", 0, false), new("Olay", false, "Auto", 0, false), "Ayrıntı" },
+        ic.Add(Ui.UstBaslik("Geçmiş (" + Pp.N(gecmis.Count) + ")"));
+        ic.Add(Ui.Tablo(new TabloSutunu[] { new("Tarih", false, "Auto", 0, false), new("Olay", false, "Auto", 0, false), "Ayrıntı" },
             gecmis.Select(o => new object[] { Tr.TarihBicim(o.Tarih), Ui.Rozet(o.Tur, o.Renk), o.Ayrinti }).ToList(),
             bos: "Kayıt yok.", tikla: i => Gezgin.Ac(gecmis[i].Varlik, gecmis[i].Id)));
-        uyari.Add(Dugmeler(
+        ic.Add(Dugmeler(
             Ui.Buton("Kimlik kartı", "hayalet", "yazdir", () => Gezgin.Yazdir("hayvan", k.Id, "kimlik-karti")),
             Ui.Buton("Aşı kartı", "hayalet", "kalkan", () => Gezgin.Yazdir("hayvan", k.Id, "asi-karti"))));
-        return Ui.Bolum("Hayvanın tüm geçmişi", Ui.Dikey(10, uyari.ToArray()));
+        return Ui.Bolum("Hayvanın tüm geçmişi", Ui.Dikey(10, ic.ToArray()));
     }
 
     // ------------------------------------------------------------------
@@ -185,9 +185,9 @@ public static class PpArayuz
     public static UIElement KabulDetay(Kayit k, Uygulama app)
     {
         var hayvan = Pp.Bul(app, "hayvan", k["hayvan_id"]);
-        var uyari = new List<UIElement>();
+        var ic = new List<UIElement>();
         if (hayvan is not null)
-            uyari.Add(Ui.TanimListesi(
+            ic.Add(Ui.TanimListesi(
                 ("Hayvan", Ui.Baglanti(Pp.HayvanAdi(hayvan), () => Gezgin.Ac("hayvan", hayvan.Id))),
                 ("Şu anki durum", Ui.SecimRozeti(app, "hayvan", "durum", hayvan["durum"])),
                 ("Mikroçip", M(hayvan["mikrocip_no"]).Length > 0 ? M(hayvan["mikrocip_no"]) : "—"),
@@ -195,8 +195,8 @@ public static class PpArayuz
         var dugme = new List<UIElement?> { Ui.Buton("Kabul tutanağı", "ana", "yazdir", () => Gezgin.Yazdir("kabul", k.Id, "kabul-tutanagi")) };
         if (Pp.KonumVar(k["enlem"], k["boylam"]))
             dugme.Add(Ui.Buton("Toplama konumu", "ikincil", "harita", () => Ileti.Baglanti(Pp.HaritaBaglantisi(k["enlem"], k["boylam"]))));
-        uyari.Add(Dugmeler(dugme.ToArray()));
-        return Ui.Bolum("Kabul", Ui.Dikey(10, uyari.ToArray()));
+        ic.Add(Dugmeler(dugme.ToArray()));
+        return Ui.Bolum("Kabul", Ui.Dikey(10, ic.ToArray()));
     }
 
     // ------------------------------------------------------------------
@@ -208,20 +208,20 @@ public static class PpArayuz
         var toplam = islemler.Sum(s => s.Ondalik("toplam_miktar"));
         var uygulanan = islemler.Sum(s => s.Ondalik("uygulanan_miktar"));
         var stokSatirlari = app.Listele("stok_hareket", new Kosul { ["kaynak_turu"] = "muayene", ["kaynak_id"] = k.Id }, "id ASC");
-        var uyari = new List<UIElement>();
+        var ic = new List<UIElement>();
         if (M(k["onay_durumu"]) == "taslak")
-            uyari.Add(Ui.Uyari("Hekim onayı bekliyor: kalemler günlük tedavi çizelgesine onaydan sonra girer.", "uyari"));
+            ic.Add(Ui.Uyari("Hekim onayı bekliyor: kalemler günlük tedavi çizelgesine onaydan sonra girer.", "uyari"));
         // With no planned quantity the percentage would divide by zero, so a dash is shown
         // instead.
-        uyari.Add(Kutular(
+        ic.Add(Kutular(
             Ui.Istatistik("Uygulama", toplam > 0 ? Pp.Yuzde(uygulanan, toplam) : "—", "liste", "mavi", Tr.SayiKisa(uygulanan) + " / " + Tr.SayiKisa(toplam)),
             Ui.Istatistik("Stok fişi", Pp.N(stokSatirlari.Count), "fis", "gri")));
         if (stokSatirlari.Count > 0)
-            uyari.Add(Ui.Tablo(new TabloSutunu[] { "Fiş", new("Tür", false, "Auto", 0, false), new("Tutar", true, "Auto", 0, false) }, stokSatirlari.Select(f => new object[] { Ui.Baglanti(M(f["fis_no"]), () => Gezgin.Ac("stok_hareket", f.Id)), app.Goster("stok_hareket", "hareket_turu", f["hareket_turu"]), Tr.ParaBicim(f["toplam_tutar"]) }).ToList(), bos: "Kayıt bulunamadı."));
-        uyari.Add(Dugmeler(
+            ic.Add(Ui.Tablo(new TabloSutunu[] { "Fiş", new("Tür", false, "Auto", 0, false), new("Tutar", true, "Auto", 0, false) }, stokSatirlari.Select(f => new object[] { Ui.Baglanti(M(f["fis_no"]), () => Gezgin.Ac("stok_hareket", f.Id)), app.Goster("stok_hareket", "hareket_turu", f["hareket_turu"]), Tr.ParaBicim(f["toplam_tutar"]) }).ToList(), bos: "Kayıt bulunamadı."));
+        ic.Add(Dugmeler(
             Ui.Buton("Muayene formu", "ikincil", "yazdir", () => Gezgin.Yazdir("muayene", k.Id, "muayene-formu")),
             Ui.Buton("Günlük çizelge", "hayalet", "liste", () => Gezgin.Sayfa("gunluk-tedavi", null))));
-        return Ui.Bolum("Tedavi uygulaması", Ui.Dikey(10, uyari.ToArray()));
+        return Ui.Bolum("Tedavi uygulaması", Ui.Dikey(10, ic.ToArray()));
     }
 
     // ------------------------------------------------------------------
@@ -280,11 +280,11 @@ public static class PpArayuz
                 : l.Skt.Length > 0 && string.CompareOrdinal(l.Skt, sinir) <= 0 ? Ui.Rozet("Yakın", "sari")
                 : Ui.Rozet("Uygun", "yesil"),
         }).ToList();
-        var uyari = new List<UIElement>();
+        var ic = new List<UIElement>();
         // A zero or unset critical level disables the low-stock warning, since the check requires
         // kritik_stok above zero.
         if (k.Ondalik("kritik_stok") > 0 && k.Ondalik("mevcut_stok") < k.Ondalik("kritik_stok"))
-            uyari.Add(Ui.Uyari("Kritik stok altında (" + Tr.SayiKisa(k["mevcut_stok"]) + " / " + Tr.SayiKisa(k["kritik_stok"]) + " " + M(k["birim"]) + ").", "hata"));
+            ic.Add(Ui.Uyari("Kritik stok altında (" + Tr.SayiKisa(k["mevcut_stok"]) + " / " + Tr.SayiKisa(k["kritik_stok"]) + " " + M(k["birim"]) + ").", "hata"));
         // The pattern binds to the mama_tur value only: the condition is kuru mama category and a
         // type of kopek or kedi, so the dictionary lookups below always find a key for these two
         // types.
@@ -292,13 +292,13 @@ public static class PpArayuz
         {
             var gereksinim = Pp.GunlukMamaIhtiyaci(app);
             var gun = Pp.MamaYeterlilik(app, M(k["mama_tur"]), gereksinim);
-            uyari.Add(Kutular(
+            ic.Add(Kutular(
                 Ui.Istatistik("Günlük ihtiyaç", Pp.Kg(gereksinim[M(k["mama_tur"])]), "yemek", "turuncu", Pp.TurAdlari[M(k["mama_tur"])]),
                 Ui.Istatistik("Yeterlilik", gun is null ? "—" : Tr.SayiKisa(gun.Value, 1) + " gün", "takvim", gun is < 7 ? "kirmizi" : "yesil", "Tüm kuru mamalar")));
         }
-        uyari.Add(Ui.Tablo(new TabloSutunu[] { "Lot", new("SKT", false, "Auto", 0, false), new("Kalan", true, "Auto", 0, false), new("", false, "Auto", 0, false) }, satirlar, bos: "Stokta lot yok."));
-        uyari.Add(Dugmeler(Pp.Rol(app, "tekniker") ? Ui.Buton("Hareketler", "ikincil", "liste", () => Gezgin.Liste("stok_hareket")) : null));
-        return Ui.Bolum("Lotlar (FEFO sırasıyla)", Ui.Dikey(10, uyari.ToArray()));
+        ic.Add(Ui.Tablo(new TabloSutunu[] { "Lot", new("SKT", false, "Auto", 0, false), new("Kalan", true, "Auto", 0, false), new("", false, "Auto", 0, false) }, satirlar, bos: "Stokta lot yok."));
+        ic.Add(Dugmeler(Pp.Rol(app, "tekniker") ? Ui.Buton("Hareketler", "ikincil", "liste", () => Gezgin.Liste("stok_hareket")) : null));
+        return Ui.Bolum("Lotlar (FEFO sırasıyla)", Ui.Dikey(10, ic.ToArray()));
     }
 
     // ------------------------------------------------------------------
@@ -311,22 +311,22 @@ public static class PpArayuz
             app.KayitEkle("kisisel_veri_goruntuleme", "sahiplenme_basvuru", k.Id, M(k["basvuru_no"]) + " başvurusu maskesiz görüntülendi");
         var hayvan = Pp.Bul(app, "hayvan", k["hayvan_id"]);
         var puan = Pp.BasvuruPuani(app, k, hayvan);
-        var uyari = new List<UIElement>();
+        var ic = new List<UIElement>();
         if (M(k["uyarilar"]).Length > 0)
-            uyari.Add(Ui.Uyari(M(k["uyarilar"]), M(k["uyarilar"]).Contains("Kara listede", StringComparison.Ordinal) ? "hata" : "uyari", "Kontroller"));
+            ic.Add(Ui.Uyari(M(k["uyarilar"]), M(k["uyarilar"]).Contains("Kara listede", StringComparison.Ordinal) ? "hata" : "uyari", "Kontroller"));
         if (k.Bool("anonim"))
-            uyari.Add(Ui.Uyari("Saklama süresi dolduğu için kişisel veriler silindi (KVKK).", "bilgi"));
-        uyari.Add(Kutular(
+            ic.Add(Ui.Uyari("Saklama süresi dolduğu için kişisel veriler silindi (KVKK).", "bilgi"));
+        ic.Add(Kutular(
             Ui.Istatistik("Puan", Pp.N(puan.Toplam) + " / 100", "yildiz", puan.Sinif == "uygun" ? "yesil" : puan.Sinif == "gorusme" ? "sari" : "kirmizi", app.Goster("sahiplenme_basvuru", "puan_sinifi", puan.Sinif)),
             Ui.Istatistik("Yaş", Pp.Yas(k["dogum_tarihi"]) is { } yas ? Pp.N(yas) : "—", "kullanici", "mavi", M(k["ilce"]))));
-        uyari.Add(Ui.Tablo(new TabloSutunu[] { "Kriter", new("Puan", true, "Auto", 0, false) }, puan.Dokum.Select(d => new object[] { d.Ad, Pp.N(d.Puan) + " / " + Pp.N(d.Maks) }).ToList(), bos: "Kayıt bulunamadı."));
+        ic.Add(Ui.Tablo(new TabloSutunu[] { "Kriter", new("Puan", true, "Auto", 0, false) }, puan.Dokum.Select(d => new object[] { d.Ad, Pp.N(d.Puan) + " / " + Pp.N(d.Maks) }).ToList(), bos: "Kayıt bulunamadı."));
         var dugme = new List<UIElement?> { Ui.Buton("Değerlendirme formu", "ikincil", "yazdir", () => Gezgin.Yazdir("sahiplenme_basvuru", k.Id, "basvuru-degerlendirme")) };
         // The WhatsApp button needs both a phone number and unmasked-data permission, so masked
         // viewers never get the contact link.
         if (M(k["telefon"]).Length > 0 && Pp.KisiselVeriGorur(app))
             dugme.Add(Ui.Buton("WhatsApp", "ikincil", "whatsapp", () => Ileti.Baglanti(Pp.WhatsApp(k["telefon"], "Merhaba " + M(k["ad_soyad"]) + ", " + M(k["basvuru_no"]) + " numaralı sahiplenme başvurunuzla ilgili bakımevinden ulaşıyoruz."))));
-        uyari.Add(Dugmeler(dugme.ToArray()));
-        return Ui.Bolum("Değerlendirme", Ui.Dikey(10, uyari.ToArray()));
+        ic.Add(Dugmeler(dugme.ToArray()));
+        return Ui.Bolum("Değerlendirme", Ui.Dikey(10, ic.ToArray()));
     }
 
     // ------------------------------------------------------------------
@@ -342,22 +342,22 @@ public static class PpArayuz
         {
             Pp.N(t.Tam("sira")) + ".", Tr.TarihBicim(t["plan_tarihi"]), app.Goster("takip_ziyaret", "ziyaret_turu", t["ziyaret_turu"]), Ui.SecimRozeti(app, "takip_ziyaret", "sonuc", t["sonuc"]),
         }).ToList();
-        var uyari = new List<UIElement>();
+        var ic = new List<UIElement>();
         if (!k.Bool("petvet_islendi"))
-            uyari.Add(Ui.Uyari("PETVET'e sahip kaydı işlenmedi (son tarih " + Tr.TarihBicim(k["petvet_son_tarih"]) + ").", string.CompareOrdinal(M(k["petvet_son_tarih"]), Tr.Bugun()) < 0 ? "hata" : "uyari"));
+            ic.Add(Ui.Uyari("PETVET'e sahip kaydı işlenmedi (son tarih " + Tr.TarihBicim(k["petvet_son_tarih"]) + ").", string.CompareOrdinal(M(k["petvet_son_tarih"]), Tr.Bugun()) < 0 ? "hata" : "uyari"));
         // The neutering pledge note appears only for an animal not neutered, not yet confirmed,
         // and with a pledge date set.
         if (!k.Bool("kisir_mi") && !k.Bool("kisirlastirma_teyit") && M(k["kisirlastirma_taahhut_tarihi"]).Length > 0)
-            uyari.Add(Ui.Uyari("Kısırlaştırma taahhüdü: " + Tr.TarihBicim(k["kisirlastirma_taahhut_tarihi"]) + " (teyit bekleniyor).", "bilgi"));
-        uyari.Add(Ui.Tablo(new TabloSutunu[] { new("#", false, "Auto", 0, false), new("Plan", false, "Auto", 0, false), "Tür", new("Sonuç", false, "Auto", 0, false) }, satirlar, bos: "Takip planı yok.", tikla: i => Gezgin.Ac("takip_ziyaret", takip[i].Id)));
+            ic.Add(Ui.Uyari("Kısırlaştırma taahhüdü: " + Tr.TarihBicim(k["kisirlastirma_taahhut_tarihi"]) + " (teyit bekleniyor).", "bilgi"));
+        ic.Add(Ui.Tablo(new TabloSutunu[] { new("#", false, "Auto", 0, false), new("Plan", false, "Auto", 0, false), "Tür", new("Sonuç", false, "Auto", 0, false) }, satirlar, bos: "Takip planı yok.", tikla: i => Gezgin.Ac("takip_ziyaret", takip[i].Id)));
         var dugme = new List<UIElement?> { Ui.Buton("Sözleşme ve taahhütname", "ana", "yazdir", () => Gezgin.Yazdir("sahiplendirme", k.Id, "sahiplendirme-sozlesmesi")) };
         if (!k.Bool("petvet_islendi") && app.Kimlik.Izin("sahiplendirme", "yaz"))
             dugme.Add(Ui.Buton("PETVET'e işlendi", "basari", "onay", () =>
             {
                 if (KayitIslemleri.Dene(app, () => app.Kaydet("sahiplendirme", new Kayit { ["petvet_islendi"] = 1, ["petvet_islem_tarihi"] = Tr.Bugun() }, k.Id))) { KayitIslemleri.Duyur("sahiplendirme"); Gezgin.Yenile(); }
             }));
-        uyari.Add(Dugmeler(dugme.ToArray()));
-        return Ui.Bolum("Takip planı", Ui.Dikey(10, uyari.ToArray()));
+        ic.Add(Dugmeler(dugme.ToArray()));
+        return Ui.Bolum("Takip planı", Ui.Dikey(10, ic.ToArray()));
     }
 
     // ------------------------------------------------------------------
@@ -381,9 +381,9 @@ public static class PpArayuz
         // the quota is exceeded.
         if (kota > 0) ic.Add(Ui.IlerlemeCubugu(Math.Min(1.0, (double)operasyon / kota), operasyon > kota ? "kirmizi" : operasyon >= kota * 0.9 ? "sari" : "yesil"));
         var son = app.Listele("hakedis", new Kosul { ["klinik_id"] = k.Id }, "donem DESC", 6);
-        ic.Add(Ui.Tablo(new TabloSutunu[] { "Cetvel", new("Dönem", false, "Auto", 0, false), new("Toplam", true, "Auto", 0, false), new("Durum", false, "Auto", 0, false) }, son.Select(h => new object[]
+        ic.Add(Ui.Tablo(new TabloSutunu[] { "Cetvel", new("Dönem", false, "Auto", 0, false), new("Toplam", true, "Auto", 0, false), new("Durum", false, "Auto", 0, false) }, son.Select(hk => new object[]
         {
-            M(h["cetvel_no"]), M(h["donem"]), Pp.MaliyetGorur(app) ? Tr.ParaBicim(h["genel_toplam"]) : "—", Ui.SecimRozeti(app, "hakedis", "durum", h["durum"]),
+            M(hk["cetvel_no"]), M(hk["donem"]), Pp.MaliyetGorur(app) ? Tr.ParaBicim(hk["genel_toplam"]) : "—", Ui.SecimRozeti(app, "hakedis", "durum", hk["durum"]),
         }).ToList(), bos: "Hakediş cetveli yok.", tikla: i => Gezgin.Ac("hakedis", son[i].Id)));
         return Ui.Bolum("Kota ve hakediş", Ui.Dikey(10, ic.ToArray()));
     }
@@ -392,10 +392,10 @@ public static class PpArayuz
     {
         var ops = app.Listele("kisirlastirma", new Kosul { ["hakedis_id"] = k.Id }, "tarih ASC");
         var satirlar = ops.Select(o => new object[] { M(o["operasyon_no"]), Pp.Ad(app, "hayvan", o["hayvan_id"]), Tr.ParaBicim(o["birim_bedel"]) }).ToList();
-        var uyari = new List<UIElement>();
-        if (k.Tam("kota_asim_sayisi") > 0) uyari.Add(Ui.Uyari(Pp.N(k.Tam("kota_asim_sayisi")) + " operasyon aylık kotayı aşıyor (işaretli).", "uyari"));
-        uyari.Add(Ui.Tablo(new TabloSutunu[] { new("Operasyon", false, "Auto", 0, false), "Hayvan", new("Bedel", true, "Auto", 0, false) }, satirlar, toplamSatiri: new object[] { "Ara toplam", "", Tr.ParaBicim(k["ara_toplam"]) }, tikla: i => Gezgin.Ac("kisirlastirma", ops[i].Id), bos: "Operasyon yok."));
-        uyari.Add(Ui.TanimListesi(("KDV (%" + Tr.SayiKisa(k["kdv_orani"], 2) + ")", Tr.ParaBicim(k["kdv"])), ("Genel toplam", Ui.Kalin(Tr.ParaBicim(k["genel_toplam"])))));
+        var ic = new List<UIElement>();
+        if (k.Tam("kota_asim_sayisi") > 0) ic.Add(Ui.Uyari(Pp.N(k.Tam("kota_asim_sayisi")) + " operasyon aylık kotayı aşıyor (işaretli).", "uyari"));
+        ic.Add(Ui.Tablo(new TabloSutunu[] { new("Operasyon", false, "Auto", 0, false), "Hayvan", new("Bedel", true, "Auto", 0, false) }, satirlar, toplamSatiri: new object[] { "Ara toplam", "", Tr.ParaBicim(k["ara_toplam"]) }, tikla: i => Gezgin.Ac("kisirlastirma", ops[i].Id), bos: "Operasyon yok."));
+        ic.Add(Ui.TanimListesi(("KDV (%" + Tr.SayiKisa(k["kdv_orani"], 2) + ")", Tr.ParaBicim(k["kdv"])), ("Genel toplam", Ui.Kalin(Tr.ParaBicim(k["genel_toplam"])))));
         var dugme = new List<UIElement?> { Ui.Buton("Hakediş cetveli", "ana", "yazdir", () => Gezgin.Yazdir("hakedis", k.Id, "hakedis-cetveli")) };
         // The paid button disappears once the sheet is paid, so the payment date is set only once
         // through this panel.
@@ -404,7 +404,7 @@ public static class PpArayuz
             {
                 if (KayitIslemleri.Dene(app, () => app.Kaydet("hakedis", new Kayit { ["durum"] = "odendi", ["odeme_tarihi"] = Tr.Bugun() }, k.Id))) { KayitIslemleri.Duyur("hakedis"); Gezgin.Yenile(); }
             }));
-        uyari.Add(Dugmeler(dugme.ToArray()));
-        return Ui.Bolum("Cetvel satırları", Ui.Dikey(10, uyari.ToArray()));
+        ic.Add(Dugmeler(dugme.ToArray()));
+        return Ui.Bolum("Cetvel satırları", Ui.Dikey(10, ic.ToArray()));
     }
 }

@@ -9,9 +9,9 @@ namespace PatiPusula;
 // Örnek ilanların görselleri ağdan indirilmez; küçük PNG'leri uygulama kendi üretir.
 public static class PpDemoGorsel
 {
-    static readonly ValueTuple<byte, byte, byte>[] Zeminler =
+    static readonly (byte, byte, byte)[] Zeminler =
         { (252, 231, 214), (220, 237, 245), (226, 242, 226), (243, 228, 245), (250, 243, 210), (229, 233, 240), (245, 222, 222) };
-    static readonly ValueTuple<byte, byte, byte>[] Patiler =
+    static readonly (byte, byte, byte)[] Patiler =
         { (120, 72, 40), (40, 40, 48), (196, 140, 70), (90, 90, 96), (160, 100, 60), (70, 50, 40), (210, 170, 110) };
 
     static readonly uint[] CrcTablo = Enumerable.Range(0, 256).Select(n =>
@@ -52,7 +52,7 @@ public static class PpDemoGorsel
         var mrkY = yukseklik * 0.6;
         // Paw coordinates are in a 200-unit frame scaled to the shorter side, so 320x240 gives 1.2
         // pixels per unit.
-        var ol = Math.Min(genislik, yukseklik) / 200.0;
+        var olcek = Math.Min(genislik, yukseklik) / 200.0;
         (double X, double Y, double R)[] parmaklar =
             { (-46, -58, 17), (-16, -82, 18), (16, -82, 18), (46, -58, 17) };
         for (var satir = 0; satir < yukseklik; satir++)
@@ -61,8 +61,8 @@ public static class PpDemoGorsel
             ham[konum] = 0; // süzgeç yok
             for (var sutun = 0; sutun < genislik; sutun++)
             {
-                var x = (sutun - mrkX) / ol;
-                var y = (satir - mrkY) / ol;
+                var x = (sutun - mrkX) / olcek;
+                var y = (satir - mrkY) / olcek;
                 var icinde = (x * x) / (48.0 * 48.0) + (y * y) / (38.0 * 38.0) <= 1;
                 foreach (var (PX, PY, PR) in parmaklar)
                     if ((x - PX) * (x - PX) + (y - PY) * (y - PY) <= PR * PR) icinde = true;
@@ -85,11 +85,11 @@ public static class PpDemoGorsel
         ihdr[6] = (byte)(yukseklik >> 8); ihdr[7] = (byte)yukseklik;
         ihdr[8] = 8; ihdr[9] = 2; // 8 bit, 3 kanal
         Parca(cikti, "IHDR", ihdr);
-        using var dolu = new MemoryStream();
+        using var sikistirilmis = new MemoryStream();
         // The stream must be disposed before ToArray so the zlib trailer is flushed; leaveOpen
-        // keeps dolu readable afterwards.
-        using (var sikis = new ZLibStream(dolu, CompressionLevel.Optimal, true)) sikis.Write(ham);
-        Parca(cikti, "IDAT", dolu.ToArray());
+        // keeps sikistirilmis readable afterwards.
+        using (var zlib = new ZLibStream(sikistirilmis, CompressionLevel.Optimal, true)) zlib.Write(ham);
+        Parca(cikti, "IDAT", sikistirilmis.ToArray());
         Parca(cikti, "IEND", []);
         return cikti.ToArray();
     }

@@ -111,13 +111,13 @@ public static class PpPano
     public static object TedaviIsleri(Uygulama app)
     {
         var bugun = Tr.Bugun();
-        var bekleyen = Pp.GunlukIsler(app, bugun);
-        var yapilacak = bekleyen.Count(i => i.Durum == "yapilacak");
-        var yapilan = bekleyen.Count(i => i.Durum == "yapildi");
-        var gecikti = bekleyen.Count(i => i.Durum == "geciken");
+        var isler = Pp.GunlukIsler(app, bugun);
+        var yapilacak = isler.Count(i => i.Durum == "yapilacak");
+        var yapilan = isler.Count(i => i.Durum == "yapildi");
+        var gecikti = isler.Count(i => i.Durum == "geciken");
         // Late tasks sort first. OrderBy is stable, so tasks of equal rank keep the order
         // GunlukIsler returned them in.
-        var liste = bekleyen.Where(i => i.Durum != "yapildi").OrderBy(i => i.Durum == "geciken" ? 0 : 1).Take(5).ToList();
+        var liste = isler.Where(i => i.Durum != "yapildi").OrderBy(i => i.Durum == "geciken" ? 0 : 1).Take(5).ToList();
         return Ui.Dikey(10,
             Ui.Izgara([
                 Ui.Istatistik("Yapılacak", Pp.N(yapilacak), "liste", "mavi", tikla: () => Gezgin.Sayfa("gunluk-tedavi")),
@@ -133,16 +133,16 @@ public static class PpPano
     public static object AcikIhbarlar(Uygulama app)
     {
         var filtre = new Kosul { ["durum"] = Pp.AcikIhbar };
-        var liste = Pp.IhbarListeKosul(app) is { } x ? filtre + x : filtre;
+        var kosul = Pp.IhbarListeKosul(app) is { } x ? filtre + x : filtre;
         // Ordering is done in memory on the 30 rows the query returns, oldest first. Urgency
         // therefore only reorders within those 30, and a newer urgent report past the first 30 is
         // not shown. Rank is "acil" 0, "yuksek" 1, anything else 2, with ties broken by ordinal
         // comparison of the timestamp text.
-        var acik = app.Listele("ihbar", liste, "tarih_saat ASC", 30).OrderBy(i => M(i["aciliyet"]) == "acil" ? 0 : M(i["aciliyet"]) == "yuksek" ? 1 : 2).ThenBy(i => M(i["tarih_saat"]), StringComparer.Ordinal).ToList();
+        var acik = app.Listele("ihbar", kosul, "tarih_saat ASC", 30).OrderBy(i => M(i["aciliyet"]) == "acil" ? 0 : M(i["aciliyet"]) == "yuksek" ? 1 : 2).ThenBy(i => M(i["tarih_saat"]), StringComparer.Ordinal).ToList();
         // The average covers only reports completed since midnight today with a recorded response
         // time. COALESCE turns "none" into 0, and 0 is then shown as a dash.
         var ortYanit = app.Db.DegerOndalik("SELECT COALESCE(AVG(`yanit_suresi_dk`),0) FROM `ihbar` WHERE `tamamlanma` >= ? AND `yanit_suresi_dk` IS NOT NULL", Tr.Bugun() + " 00:00:00");
-        var baslik = Ui.ZenginYazi("Açık ", (Pp.N(app.Say("ihbar", liste)), true), " ihbar · bugün tamamlananlarda ortalama yanıt ", (ortYanit > 0 ? Tr.SayiKisa(Pp.Yuvarla(ortYanit, 0), 0) + " dk" : "—", true));
+        var baslik = Ui.ZenginYazi("Açık ", (Pp.N(app.Say("ihbar", kosul)), true), " ihbar · bugün tamamlananlarda ortalama yanıt ", (ortYanit > 0 ? Tr.SayiKisa(Pp.Yuvarla(ortYanit, 0), 0) + " dk" : "—", true));
         if (acik.Count == 0) return Ui.Dikey(8, baslik, Ui.Bos("Açık ihbar yok.", "telefon"));
         return Ui.Dikey(8, baslik, Ui.Dikey(4, [.. acik.Take(6).Select(i =>
         {
@@ -171,7 +171,7 @@ public static class PpPano
         {
             var n = say.TryGetValue(a, out var v) ? v : 0;
             return Ui.Istatistik(app.Goster("sahiplenme_basvuru", "durum", a), Pp.N(n), "kalp", a == "onaylandi" ? "yesil" : a == "yeni" ? "sari" : "mavi", tikla: () => Gezgin.Sayfa("sahiplendirme-masasi", new { sekme = "basvurular" }));
-        }).Cast<UIElement>().ToList();
+        }).ToList();
         return Ui.Dikey(10,
             Ui.DengeliIzgara(kartlar, 4, 10, 120),
             Ui.ZenginYazi("Bu ay sahiplendirilen: ", (Pp.N(buAy), true), " hayvan"));
@@ -183,12 +183,12 @@ public static class PpPano
         // Overdue means still waiting with a planned date strictly before today. Visits planned
         // for today are counted separately on the card's subtitle.
         var gecikenler = app.Listele("takip_ziyaret", new() { ["sonuc"] = "bekliyor", ["plan_tarihi <"] = Tr.Bugun() }, "plan_tarihi ASC");
-        var bugun = app.Say("takip_ziyaret", new() { ["sonuc"] = "bekliyor", ["plan_tarihi"] = Tr.Bugun() });
+        var bugunPlanli = app.Say("takip_ziyaret", new() { ["sonuc"] = "bekliyor", ["plan_tarihi"] = Tr.Bugun() });
         var petvetBekleyen = app.Listele("sahiplendirme", new() { ["petvet_islendi"] = 0, ["durum !="] = "iptal" }, "tarih ASC");
         var kartlar = new List<UIElement>
         {
             Ui.Izgara([
-                Ui.Istatistik("Geciken takip", Pp.N(gecikenler.Count), "takvim", gecikenler.Count > 0 ? "kirmizi" : "gri", $"Bugün: {Pp.N(bugun)}", () => Gezgin.Sayfa("sahiplendirme-masasi", new { sekme = "takip" })),
+                Ui.Istatistik("Geciken takip", Pp.N(gecikenler.Count), "takvim", gecikenler.Count > 0 ? "kirmizi" : "gri", $"Bugün: {Pp.N(bugunPlanli)}", () => Gezgin.Sayfa("sahiplendirme-masasi", new { sekme = "takip" })),
                 Ui.Istatistik("PETVET bekleyen", Pp.N(petvetBekleyen.Count), "veri", petvetBekleyen.Count > 0 ? "turuncu" : "gri", tikla: () => Gezgin.Sayfa("sahiplendirme-masasi", new { sekme = "takip" }))
             ], 2, 10, 0)
         };

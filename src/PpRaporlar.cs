@@ -623,10 +623,10 @@ public static class PpRaporlar
         {
             var satirlar = l.GroupBy(anahtar).OrderByDescending(g => g.Count()).Select(g =>
             {
-                var sol = g.Where(i => i.Tam("yanit_suresi_dk") > 0).ToList();
+                var sureli = g.Where(i => i.Tam("yanit_suresi_dk") > 0).ToList();
                 return (IReadOnlyList<object?>)new object?[]
                 {
-                    g.Key, N(g.Count()), SureMetni(OrtYanit(sol)), SureMetni(sol.Count > 0 ? sol.Max(i => i.Tam("yanit_suresi_dk")) : 0),
+                    g.Key, N(g.Count()), SureMetni(OrtYanit(sureli)), SureMetni(sureli.Count > 0 ? sureli.Max(i => i.Tam("yanit_suresi_dk")) : 0),
                     Pp.Yuzde(g.Count(i => Pp.M(i["durum"]) == "bulunamadi"), g.Count(), 1)
                 };
             }).ToList();

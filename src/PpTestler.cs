@@ -61,7 +61,7 @@ public static class PpTestler
     {
         // This counter is bumped atomically, while _n uses a plain ++. Chip numbers must never
         // repeat, because a second card with the same chip is rejected.
-        long x = System.Threading.Interlocked.Increment(ref _cip);
+        long x = Interlocked.Increment(ref _cip);
         // The counter is added to 555000000000 and padded to 12 digits, so with the "900" prefix
         // the number has 15 digits. For example, the first call gives 900555000000001. If the sum
         // ever passes 12 digits, the result gets longer than 15 and no longer has the shape the
@@ -209,9 +209,9 @@ public static class PpTestler
         {
             // Spaces inside the number are accepted. A valid 792-prefixed chip not on file must
             // produce a warning that mentions PETVET.
-            var ts = Pp.MikrocipSorgula(app, "792 999 888 777 666");
-            app.Dogrula(ts.Gecerli && ts.Hayvan is null && (ts.Uyari ?? "").Contains("PETVET", StringComparison.Ordinal),
-                "792 kodlu kayıtsız çipte PETVET uyarısı beklenir: " + ts.Uyari);
+            var yerli = Pp.MikrocipSorgula(app, "792 999 888 777 666");
+            app.Dogrula(yerli.Gecerli && yerli.Hayvan is null && (yerli.Uyari ?? "").Contains("PETVET", StringComparison.Ordinal),
+                "792 kodlu kayıtsız çipte PETVET uyarısı beklenir: " + yerli.Uyari);
             // A valid 15-digit chip with a non-792 prefix and no card must produce no warning at
             // all.
             var yb = Pp.MikrocipSorgula(app, "900999888777666");
@@ -765,13 +765,13 @@ public static class PpTestler
             long h = Hayvan(app, "kopek", "erkek");
             // The intake coordinates are the reference point for measuring the release distance.
             Kabul(app, h, Kafes(app, "karantina"), Simdi(20), "saglikli", "saha_toplama", 40.2m, 29.06m);
-            Kayit ts(decimal en, decimal boy, string? gerekce = null) => new()
+            Kayit birakma(decimal en, decimal boy, string? gerekce = null) => new()
             {
                 ["hayvan_id"] = h, ["tarih_saat"] = Tr.Simdi(), ["cikis_turu"] = "alindigi_yere_birakma",
                 ["birakma_enlem"] = en, ["birakma_boylam"] = boy, ["mesafe_gerekcesi"] = gerekce
             };
             // Kısır olmayan hayvan bırakılamaz.
-            app.Dogrula(Engellendi(() => app.Kaydet("cikis", ts(40.2m, 29.06m))), "Kısır olmayan hayvan bırakılmamalı.");
+            app.Dogrula(Engellendi(() => app.Kaydet("cikis", birakma(40.2m, 29.06m))), "Kısır olmayan hayvan bırakılmamalı.");
             // The operation is saved without an ear tag, so the next refusal comes from the
             // missing tag and not from sterility.
             app.Kaydet("kisirlastirma", new Kayit
@@ -779,22 +779,22 @@ public static class PpTestler
                 ["hayvan_id"] = h, ["tarih"] = Pp.GunOnce(10), ["yapilan_yer"] = "bakimevi",
                 ["yontem"] = "orsiektomi", ["komplikasyon"] = "yok", ["kupe_takildi"] = 0, ["onay"] = 1
             });
-            app.Dogrula(Engellendi(() => app.Kaydet("cikis", ts(40.2m, 29.06m))), "Küpesiz hayvan bırakılmamalı.");
+            app.Dogrula(Engellendi(() => app.Kaydet("cikis", birakma(40.2m, 29.06m))), "Küpesiz hayvan bırakılmamalı.");
             app.Kaydet("hayvan", new Kayit { ["kupe_no"] = "TK-B1" }, h);
             // Kuduz aşısı yok.
-            app.Dogrula(Engellendi(() => app.Kaydet("cikis", ts(40.2m, 29.06m))), "Kuduz aşısı geçersiz hayvan bırakılmamalı.");
+            app.Dogrula(Engellendi(() => app.Kaydet("cikis", birakma(40.2m, 29.06m))), "Kuduz aşısı geçersiz hayvan bırakılmamalı.");
             app.Kaydet("asi_uygulama", new Kayit
             {
                 ["hayvan_id"] = h, ["tarih"] = Pp.GunOnce(8), ["asi_turu"] = "kuduz", ["hekim_onay"] = 1
             });
             // 0.05° of latitude is about 5.56 km away. With no reason given, the release is
             // refused.
-            app.Dogrula(Engellendi(() => app.Kaydet("cikis", ts(40.25m, 29.06m))), "5,6 km uzağa gerekçesiz bırakma reddedilmeli.");
+            app.Dogrula(Engellendi(() => app.Kaydet("cikis", birakma(40.25m, 29.06m))), "5,6 km uzağa gerekçesiz bırakma reddedilmeli.");
             // Haversine: 0,05 derece enlem ≈ 5,56 km; yakın bırakma gerekçesiz kaydedilir ve mesafe tutulur.
             app.Dogrula(Math.Abs(Pp.MesafeKm(40.20, 29.06, 40.25, 29.06) - 5.56) < 0.02, "Haversine mesafesi yaklaşık 5,56 km olmalı.");
             // About 0.0018° north and 0.0012° east, roughly 0.2 km. That is close enough to need
             // no reason.
-            long bir = app.Kaydet("cikis", ts(40.2018m, 29.0612m));
+            long bir = app.Kaydet("cikis", birakma(40.2018m, 29.0612m));
             var c = app.Bul("cikis", bir)!;
             app.Dogrula(c.Ondalik("birakma_mesafe_km") > 0 && c.Ondalik("birakma_mesafe_km") < 1,
                 "Yakın bırakmada mesafe 1 km altında hesaplanmalı: " + c["birakma_mesafe_km"]);
@@ -1035,10 +1035,10 @@ public static class PpTestler
             long eski = Basvuru(app, null, "reddedildi", null, tarih: Pp.TS(Saat.Simdi.AddMonths(-30)));
             app.Dogrula(Pp.AnonimlestirilecekBasvurular(app).Any(x => x.Id == eski), "Saklama süresi dolan başvuru listelenmeli.");
             Pp.Anonimlestir(app, eski);
-            var ts = app.Bul("sahiplenme_basvuru", eski)!;
+            var anonim = app.Bul("sahiplenme_basvuru", eski)!;
             // Anonymizing blanks the ID and phone and replaces the name with a fixed label.
-            app.Dogrula(ts.Bool("anonim") && M(ts["ad_soyad"]) == "Anonim başvuru" && M(ts["tckn"]).Length == 0
-                && M(ts["telefon"]).Length == 0, "Kişisel veriler silinmeli.");
+            app.Dogrula(anonim.Bool("anonim") && M(anonim["ad_soyad"]) == "Anonim başvuru" && M(anonim["tckn"]).Length == 0
+                && M(anonim["telefon"]).Length == 0, "Kişisel veriler silinmeli.");
             // An anonymized application is read-only.
             app.Dogrula(Engellendi(() => app.Kaydet("sahiplenme_basvuru", new Kayit { ["degerlendirme_notu"] = "x" }, eski)),
                 "Anonim başvuru değiştirilmemeli.");

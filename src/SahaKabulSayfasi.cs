@@ -24,16 +24,16 @@ public static class SahaKabulSayfasi
         Kayit? kayitli = b.Varlik == "hayvan" && b.Id is { } ilkId ? app.Bul("hayvan", ilkId) : null;
 
         // 1) Mikroçip
-        var cip0 = M(b.Al("cip"));
+        var arananCip = M(b.Al("cip"));
         Pp.CipSorgusu? sorgu = null;
         // The chip is queried only when no animal arrived from the page context and the chip text
         // is non-empty. An animal opened from a card keeps priority over any "cip" parameter.
-        if (kayitli == null && cip0.Length > 0)
+        if (kayitli == null && arananCip.Length > 0)
         {
-            sorgu = Pp.MikrocipSorgula(app, cip0);
+            sorgu = Pp.MikrocipSorgula(app, arananCip);
             kayitli = sorgu.Hayvan;
         }
-        var cipKutu = Ui.Metin("Mikroçip numarası", kayitli != null ? M(kayitli["mikrocip_no"]) : cip0,
+        var cipKutu = Ui.Metin("Mikroçip numarası", kayitli != null ? M(kayitli["mikrocip_no"]) : arananCip,
             "Okuyucuyla okutun ya da 15 haneyi yazın, Enter", ipucu: "USB / Bluetooth okuyucu klavye gibi yazar; Enter ile sorgulanır.");
         cipKutu.Width = 360;
         cipKutu.Kutu.KeyDown += (_, e) => { if (e.Key == System.Windows.Input.Key.Enter) Sorgula(); };
@@ -44,15 +44,15 @@ public static class SahaKabulSayfasi
             bildiri.Add(Ui.Uyari("Bu çip bakımevinde kayıtlı değil: yeni hayvan kartı açılacak.", "bilgi"));
         // A known animal whose status is anything other than "cikis_yapti" is still in the
         // shelter, so a new intake is refused and the page stops after the chip section.
-        bool cikamaz = kayitli != null && M(kayitli["durum"]) != "cikis_yapti";
+        bool kabulAcilamaz = kayitli != null && M(kayitli["durum"]) != "cikis_yapti";
         if (kayitli != null)
         {
             var gecmis = app.Say("kabul", new Kosul { ["hayvan_id"] = kayitli.Id });
             var onceki = app.Listele("asi_uygulama", new Kosul { ["hayvan_id"] = kayitli.Id }, "tarih DESC", 1).FirstOrDefault();
-            bildiri.Add(Ui.Uyari(cikamaz
+            bildiri.Add(Ui.Uyari(kabulAcilamaz
                     ? $"{HayvanAdi(kayitli)} şu an bakımevinde ({app.Goster("hayvan", "durum", kayitli["durum"])}). Yeni kabul açılamaz."
                     : "Kayıtlı hayvan bulundu: yeni kart açılmaz, bu karta tekrar giriş kabulü bağlanır.",
-                cikamaz ? "uyari" : "basari", HayvanAdi(kayitli)));
+                kabulAcilamaz ? "uyari" : "basari", HayvanAdi(kayitli)));
             bildiri.Add(Ui.TanimListesi(
                 ("Tür / cinsiyet", $"{Secim(app, "hayvan", "tur", kayitli["tur"])} · {Secim(app, "hayvan", "cinsiyet", kayitli["cinsiyet"])}"),
                 ("Önceki kabuller", N(gecmis) + " kez"),
@@ -68,7 +68,7 @@ public static class SahaKabulSayfasi
 
         // Without write permission, or when the animal cannot be admitted, only the chip section
         // is returned. Everything below is built only for a form that can be saved.
-        if (cikamaz || !yetki)
+        if (kabulAcilamaz || !yetki)
         {
             if (!yetki) bolumler.Add(Ui.Uyari("Kabul kaydı için yetkiniz yok; yalnız mikroçip sorgusu yapabilirsiniz.", "bilgi"));
             return Ui.Dikey(16, bolumler.ToArray());

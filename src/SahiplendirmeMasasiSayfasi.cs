@@ -81,11 +81,11 @@ public static class SahiplendirmeMasasiSayfasi
                 Ui.Yatay(4, islemler.ToArray()) };
         }).ToList();
 
-        int iVitrinde = liste.Count(h => h.Bool("vitrinde"));
+        int vitrindeSayisi = liste.Count(h => h.Bool("vitrinde"));
         // Only animals flagged "vitrinde" are exported, taken from the list already loaded for
         // this page.
-        var dahaFazla = Ui.Buton("Vitrin sayfasını dışa aktar (HTML)", "ana", "dunya", () => VitrinSayfasi(app, liste.Where(h => h.Bool("vitrinde")).ToList()));
-        var basvuru_ekle = PpArayuz.YeniDugme(app, "sahiplenme_basvuru", "Başvuru al", "ekle", new { kanal = "yuz_yuze" }, "ikincil");
+        var vitrinAktar = Ui.Buton("Vitrin sayfasını dışa aktar (HTML)", "ana", "dunya", () => VitrinSayfasi(app, liste.Where(h => h.Bool("vitrinde")).ToList()));
+        var basvuruEkle = PpArayuz.YeniDugme(app, "sahiplenme_basvuru", "Başvuru al", "ekle", new { kanal = "yuz_yuze" }, "ikincil");
         var izgara = Ui.Tablo(new TabloSutunu[]
         {
             new TabloSutunu("Hayvan", false, "1.3*", 0, false),
@@ -101,10 +101,10 @@ public static class SahiplendirmeMasasiSayfasi
         int bekleyen = app.Say("hayvan", new() { ["durum"] = "barinakta" });
         return Ui.Dikey(16,
             Ui.DengeliIzgara([Ui.Istatistik("Hazır / rezerve", N(liste.Count), "kalp", "yesil"),
-                Ui.Istatistik("Vitrinde", N(iVitrinde), "goz", "mavi"),
+                Ui.Istatistik("Vitrinde", N(vitrindeSayisi), "goz", "mavi"),
                 Ui.Istatistik("Fotoğrafı eksik", N(liste.Count(h => M(h["foto"]).Length == 0)), "resim", "sari"),
                 Ui.Istatistik("Hekim değerlendirmesi bekleyen", N(bekleyen), "saglik", "gri", "Bakımevinde, hazır işaretsiz")], 4, 16, 200),
-            Ui.Kart(izgara, "Vitrin", Ui.Yatay(8, basvuru_ekle, dahaFazla)),
+            Ui.Kart(izgara, "Vitrin", Ui.Yatay(8, basvuruEkle, vitrinAktar)),
             Ui.Uyari("Herkese açık vitrinde yalnız ad, tür, tahmini yaş, cinsiyet, kilo sınıfı, uyum rozetleri, tanıtım metni ve fotoğraf yayınlanır; mikroçip, toplama adresi ve konum hiçbir zaman yayınlanmaz. Masaüstü sürümde vitrin, kurumun web sitesine yüklenecek statik sayfa olarak dışa aktarılır; başvurular yüz yüze, telefonla ya da web formundan bu ekrana girilir.", "bilgi", "Vitrin ve KVKK"));
     }
 
@@ -225,11 +225,11 @@ public static class SahiplendirmeMasasiSayfasi
         ust.Add(Ui.Kart(Ui.YatayKaydirici(kolonlar), "Başvuru panosu (puana göre)", PpArayuz.YeniDugme(app, "sahiplenme_basvuru", "Yeni başvuru", "ekle", new { kanal = "yuz_yuze" }, "ikincil")));
 
         // KVKK saklama süresi dolanlar: anonimleştirme önerisi
-        var bos = Pp.AnonimlestirilecekBasvurular(app);
+        var anonimlestirilecekler = Pp.AnonimlestirilecekBasvurular(app);
         // Anonymisation suggestions appear only to users with write permission on applications.
-        if (bos.Count > 0 && yaz)
+        if (anonimlestirilecekler.Count > 0 && yaz)
         {
-            var satirlar = bos.Select(x => new object[] { M(x["basvuru_no"]), app.Goster("sahiplenme_basvuru", "durum", x["durum"]), Tr.TarihBicim(x["anonim_tarihi"]),
+            var satirlar = anonimlestirilecekler.Select(x => new object[] { M(x["basvuru_no"]), app.Goster("sahiplenme_basvuru", "durum", x["durum"]), Tr.TarihBicim(x["anonim_tarihi"]),
                 Ui.Buton("Anonimleştir", "tehlike", "kilit", () =>
                 {
                     // The user must confirm before anything happens, because the personal fields
@@ -254,12 +254,12 @@ public static class SahiplendirmeMasasiSayfasi
     {
         string durum = M(x["durum"]);
         var govde = new StackPanel();
-        var ust1 = new DockPanel();
+        var ustSatir = new DockPanel();
         var puan = Ui.Rozet(N(x.Tam("puan")) + " puan", M(x["puan_sinifi"]) == "uygun" ? "yesil" : M(x["puan_sinifi"]) == "gorusme" ? "sari" : "kirmizi", false);
         DockPanel.SetDock(puan, Dock.Right);
-        ust1.Children.Add(puan);
-        ust1.Children.Add(Ui.Baglanti(AdGoster(app, x["ad_soyad"]), () => Gezgin.Ac("sahiplenme_basvuru", x.Id)));
-        govde.Children.Add(ust1);
+        ustSatir.Children.Add(puan);
+        ustSatir.Children.Add(Ui.Baglanti(AdGoster(app, x["ad_soyad"]), () => Gezgin.Ac("sahiplenme_basvuru", x.Id)));
+        govde.Children.Add(ustSatir);
         govde.Children.Add(Ui.Yazi(M(x["basvuru_no"]) + " · " + app.Goster("sahiplenme_basvuru", "kanal", x["kanal"]), true, 11.5, false, true));
         govde.Children.Add(Ui.Yazi(x.Tam("hayvan_id") > 0 ? "İstenen: " + Ad(app, "hayvan", x["hayvan_id"]) : "Hayvan seçilmedi", false, 12, false, true));
         if (M(x["uyarilar"]).Length > 0)
@@ -275,9 +275,9 @@ public static class SahiplendirmeMasasiSayfasi
             }
             govde.Children.Add(uyarilar);
         }
-        string? gor = M(x["gorusme_tarihi"]).Length > 0 ? "Görüşme " + Tr.TarihSaatBicim(x["gorusme_tarihi"]) : null;
-        string? eziz = M(x["ev_ziyareti_tarihi"]).Length > 0 ? "Ev ziyareti " + Tr.TarihSaatBicim(x["ev_ziyareti_tarihi"]) : null;
-        if (gor is not null || eziz is not null) govde.Children.Add(Ui.Yazi(string.Join(" · ", new[] { gor, eziz }.Where(s => s is not null)), false, 11.5, false, true));
+        string? gorusme = M(x["gorusme_tarihi"]).Length > 0 ? "Görüşme " + Tr.TarihSaatBicim(x["gorusme_tarihi"]) : null;
+        string? evZiyareti = M(x["ev_ziyareti_tarihi"]).Length > 0 ? "Ev ziyareti " + Tr.TarihSaatBicim(x["ev_ziyareti_tarihi"]) : null;
+        if (gorusme is not null || evZiyareti is not null) govde.Children.Add(Ui.Yazi(string.Join(" · ", new[] { gorusme, evZiyareti }.Where(s => s is not null)), false, 11.5, false, true));
 
         // Closed statuses ("reddedildi", "iptal", "kara_liste") get no action buttons.
         if (yaz && durum is not ("reddedildi" or "iptal" or "kara_liste"))
@@ -302,7 +302,7 @@ public static class SahiplendirmeMasasiSayfasi
                 DurumYaz(app, b, x, "reddedildi", neden);
             }));
             // The WhatsApp button needs both a phone number and permission to view personal data.
-            if (M(x["telefon"]).Length > 0 && KisiselVeriGorur(app)) Ekle(Ui.Buton("WhatsApp", "hayalet", "whatsapp", () => Ileti.Baglanti(WhatsApp(x["telefon"], "Merhaba " + M(x["ad_soyad"]) + ", " + M(x["basvuru_no"]) + " numaralı sahiplenme başvurunuz için " + (gor ?? "görüşme") + " planlamak istiyoruz."))));
+            if (M(x["telefon"]).Length > 0 && KisiselVeriGorur(app)) Ekle(Ui.Buton("WhatsApp", "hayalet", "whatsapp", () => Ileti.Baglanti(WhatsApp(x["telefon"], "Merhaba " + M(x["ad_soyad"]) + ", " + M(x["basvuru_no"]) + " numaralı sahiplenme başvurunuz için " + (gorusme ?? "görüşme") + " planlamak istiyoruz."))));
             govde.Children.Add(islem);
         }
 
@@ -368,11 +368,11 @@ public static class SahiplendirmeMasasiSayfasi
         var takipSatirlari = bekleyenler.Select(t =>
         {
             // A visit whose contract is missing still shows, with empty contract fields.
-            var g = sozlesmeler.TryGetValue(t.Tam("sahiplendirme_id"), out Kayit? s) ? s : new Kayit();
+            var sozlesme = sozlesmeler.TryGetValue(t.Tam("sahiplendirme_id"), out Kayit? s) ? s : new Kayit();
             // The comparison is ordinal on strings, which orders correctly only while both dates
             // use the same zero-padded yyyy-MM-dd form that Tr.Bugun returns.
             bool gecikmis = string.CompareOrdinal(M(t["plan_tarihi"]), Tr.Bugun()) < 0;
-            return new object?[] { Ui.Baglanti(M(g["sozlesme_no"]), () => Gezgin.Ac("sahiplendirme", t.Tam("sahiplendirme_id"))), AdGoster(app, g["sahiplenen_ad"]),
+            return new object?[] { Ui.Baglanti(M(sozlesme["sozlesme_no"]), () => Gezgin.Ac("sahiplendirme", t.Tam("sahiplendirme_id"))), AdGoster(app, sozlesme["sahiplenen_ad"]),
                 N(t.Tam("sira")) + ". · " + app.Goster("takip_ziyaret", "ziyaret_turu", t["ziyaret_turu"]),
                 Ui.Rozet(Tr.TarihBicim(t["plan_tarihi"]), gecikmis ? "kirmizi" : M(t["plan_tarihi"]) == Tr.Bugun() ? "sari" : "gri", true),
                 yaz ? Ui.Buton("Sonuç gir", "ikincil", "duzenle", () => { if (Gezgin.Duzenle("takip_ziyaret", t.Id)) b.Yenile(); }) : null };
@@ -443,12 +443,12 @@ public static class SahiplendirmeMasasiSayfasi
 
     static void PetvetPdf(Uygulama app, List<Kayit> liste)
     {
-        var icerik = BelgeServisi.Yazici(app, "PETVET sahip kaydı bekleyenler", N(liste.Count) + " sözleşme", null, DateTime.Today, true);
+        var yazici = BelgeServisi.Yazici(app, "PETVET sahip kaydı bekleyenler", N(liste.Count) + " sözleşme", null, DateTime.Today, true);
         // Each cell is escaped for the document format before it is written into the table.
-        BelgeServisi.TabloYaz(icerik, PetvetBasliklar, PetvetSatirlari(app, liste).Select(r => (IReadOnlyList<string>)r.Select(x => BelgeBicim.Kacis(Cevir.Metin(x))).ToList()).ToList(), []);
-        icerik.Not("Her satır PETVET (Ev ve Süs Hayvanları Kimliklendirme ve Kayıt Sistemi) ekranında sahip kaydı olarak işlenmeli ve programda 'İşlendi' işaretlenmelidir. Kişisel veri içerir: KVKK kapsamında saklayın.");
-        icerik.Imzalar("Hazırlayan", "Sorumlu veteriner hekim");
-        if (DisaAktar.Pdf(app, icerik, "petvet-bekleyen-" + Tr.Bugun()) is not null)
+        BelgeServisi.TabloYaz(yazici, PetvetBasliklar, PetvetSatirlari(app, liste).Select(r => (IReadOnlyList<string>)r.Select(x => BelgeBicim.Kacis(Cevir.Metin(x))).ToList()).ToList(), []);
+        yazici.Not("Her satır PETVET (Ev ve Süs Hayvanları Kimliklendirme ve Kayıt Sistemi) ekranında sahip kaydı olarak işlenmeli ve programda 'İşlendi' işaretlenmelidir. Kişisel veri içerir: KVKK kapsamında saklayın.");
+        yazici.Imzalar("Hazırlayan", "Sorumlu veteriner hekim");
+        if (DisaAktar.Pdf(app, yazici, "petvet-bekleyen-" + Tr.Bugun()) is not null)
             app.KayitEkle("petvet_listesi", "sahiplendirme", aciklama: N(liste.Count) + " kayıt (PDF)");
     }
 }
