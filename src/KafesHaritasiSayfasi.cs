@@ -121,14 +121,14 @@ public static class KafesHaritasiSayfasi
         // facility. They are then grouped by kennel, so each box does a dictionary lookup instead
         // of its own query.
         List<Kayit> tumHayvanlar = app.Listele("hayvan", new Kosul { ["durum !="] = "cikis_yapti", ["mevcut_kafes_id !="] = null }, "kayit_no ASC");
-        Dictionary<long, List<Kayit>> hayvanByKafes = tumHayvanlar.GroupBy(h => h.Tam("mevcut_kafes_id"))
+        Dictionary<long, List<Kayit>> kafesHayvanlari = tumHayvanlar.GroupBy(h => h.Tam("mevcut_kafes_id"))
             .ToDictionary(g => g.Key, g => g.ToList());
 
         // haritada kalan gözlem gününü göstermek için açık kuduz gözlemleri
         List<Kayit> acikGozlemler = app.Listele("kuduz_gozlem", new Kosul { ["sonuc"] = "devam" });
         // ToDictionary throws on a duplicate key, so this assumes at most one open rabies
         // observation per animal.
-        Dictionary<long, Kayit> gozlemByHayvan = acikGozlemler.ToDictionary(g => g.Tam("hayvan_id"));
+        Dictionary<long, Kayit> hayvanGozlemleri = acikGozlemler.ToDictionary(g => g.Tam("hayvan_id"));
 
         // blok bazlı harita
         StackPanel harita = new();
@@ -140,7 +140,7 @@ public static class KafesHaritasiSayfasi
             WrapPanel grid = new() { Margin = new Thickness(0, 4, 0, 12) };
             foreach (Kayit k in blok)
                 grid.Children.Add(KafesKutusu(app, b, k,
-                    hayvanByKafes.TryGetValue(k.Id, out var h) ? h : new List<Kayit>(), gozlemByHayvan,
+                    kafesHayvanlari.TryGetValue(k.Id, out var h) ? h : new List<Kayit>(), hayvanGozlemleri,
                     secili?.Id == k.Id, transfer, () => KafeseGit(tesisId, k.Id)));
             harita.Children.Add(grid);
         }
@@ -171,7 +171,7 @@ public static class KafesHaritasiSayfasi
         // seçili kafes paneli
         Border sag = secili == null
             ? Ui.Kart(Ui.Bos("Ayrıntı ve bakım kaydı için bir kafes seçin ya da kafes kartındaki QR kodu okutun.", "izgara"), "Seçili kafes")
-            : SeciliKafesPaneli(app, b, secili, hayvanByKafes.TryGetValue(secili.Id, out var h2) ? h2 : new List<Kayit>(), mod,
+            : SeciliKafesPaneli(app, b, secili, kafesHayvanlari.TryGetValue(secili.Id, out var kafestekiler) ? kafestekiler : new List<Kayit>(), mod,
                 () => KafeseGit(tesisId, secili.Id, mod));
         sag.VerticalAlignment = VerticalAlignment.Top;
 

@@ -134,7 +134,7 @@ namespace PatiPusula
         public static long HedefDakika(Uygulama app, string aciliyet)
             => aciliyet == "acil" ? app.SektorAyarTam("acil_hedef_dk", 120) : aciliyet == "yuksek" ? app.SektorAyarTam("yuksek_hedef_dk", 360) : app.SektorAyarTam("normal_hedef_dk", 1440);
 
-        public sealed partial record CipSorgusu(bool Gecerli, string Numara, Kayit? Hayvan, string Uyari);
+        public sealed record CipSorgusu(bool Gecerli, string Numara, Kayit? Hayvan, string Uyari);
 
         /// <summary>WhatsApp paylaşım bağlantısı (telefon ülke koduyla rakam).</summary>
         public static string WhatsApp(object tel, string metin)
